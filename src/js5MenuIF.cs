@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class js5MenuIF : MonoBehaviour {
+	
+	/// <summary>
+	/// Declared but never assigned in the code shown.
+	/// </summary>
+	private	Camera	_JissouCamera;
+
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}
