@@ -318,9 +318,9 @@ public class JSBOXScript : MonoBehaviour {
 
         yield return new WaitForSeconds(2f);
 
-        // Only a player labelled other than Normal gets the bow or wave greeting; otherwise this
+        // Only a player within the sensors gets the bow or wave greeting; otherwise this
         // goes straight to idle.
-        if (_NewJSRoot._Think.CheckNingen() != js5PersonalSetting.LabelAttrib.Normal)
+        if (_NewJSRoot._Think.CheckNingen() != js5Think.NingensensorZone.none)
         {
             string[] poseSet = { "Ojigi", "Techu001", "Techu001b", "Techu002", "Techu002b" };
             _NewJSRoot._SoptTurn.SetTurnLookAt(_NewJSRoot._World.GetPlayer().transform);

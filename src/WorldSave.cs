@@ -137,7 +137,7 @@ public class WorldSave : MonoBehaviour
       using (var memory = new MemoryStream(src))
       using (var stream = new CryptoStream(memory, decryptor, CryptoStreamMode.Read))
       {
-        stream.Read(dst, 0, dst.Length);
+        stream.ReadAtLeast(dst, dst.Length, false);
       }
     }
   }

@@ -78,7 +78,7 @@ public class js5Emotion : MonoBehaviour {
 		_UpOpenSave = _DnOpenSave = _UpCloseSave = _DnCloseSave = -1f;
 	}
 
-	public void SetMouse(float upOpen, float upClose, float dnOpen, float dnClose) {
+	public void SetMouse(float upOpen, float upClose, float dnOpen, float dnClose = 1f) {
 		_UpOpen = upOpen;
 		_UpClose = upClose;
 		_DnOpen = dnOpen;

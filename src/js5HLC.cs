@@ -24,7 +24,7 @@ public class js5HLC : MonoBehaviour
 	/// </summary>
 	/// <param name="targetGO"></param>
 	/// <param name="delay"></param>
-	public void SetTarget(UnityEngine.GameObject targetGO, float delay = 0f, float followSpeed = 0.1f)
+	public void SetTarget(UnityEngine.GameObject targetGO = null, float delay = 0f, float followSpeed = 0.1f)
 	{
 		// A target is only taken while LiveStatValue is 0; a null target or any other state clears
 		// the target instead.

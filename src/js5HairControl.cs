@@ -79,7 +79,7 @@ public class js5HairControl : MonoBehaviour
 	/// </summary>
 	/// <param name="target"></param>
 	/// <param name="sw"></param>
-	public void SetBackHairIKTarget(GameObject targetLeft, GameObject targetRight, bool sw, bool fixTransform)
+	public void SetBackHairIKTarget(GameObject targetLeft, GameObject targetRight, bool sw = true, bool fixTransform = false)
 	{
 		EnableBackHairSpring(!sw);
 		_BackHairIK_L.fixTransforms = fixTransform;

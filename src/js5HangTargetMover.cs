@@ -391,7 +391,7 @@ public class js5HangTargetMover : MonoBehaviour {
 		case 2:													//でこぴんで打つ（でこぴんの指は広げてるよ）
 			_TargetRoot.PauseCurrentCo();
 			//おどしたり普通だったら隙間をあけて見てくるよ
-			if (_TargetRoot._Live.LiveStatValue == js5LiveMgr.LiveStat.normal) {
+			if (_TargetRoot._Live.LiveStatValue == js5LiveMgr.LiveStat.awake) {
 				if (_TargetRoot._Think.DLevel == js5Think.JSDangerLegel.none || _TargetRoot._Think.DLevel == js5Think.JSDangerLegel.low) {
 					_TargetRoot._HLC.SetTarget(this.gameObject, 0f, 0.1f);
 					_TargetRoot._Sound.PlayVoice(js5SndMap.VoiceMap.TCA01_テチャq, 0f, 0f, false);

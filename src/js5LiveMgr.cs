@@ -18,6 +18,7 @@ public class js5LiveMgr : MonoBehaviour {
 		弱弱,
 		優良,
 		糞蟲,
+		親, 野良, mukanjou_breath,
 	}
 
 

@@ -47,7 +47,7 @@ public class js5Morph : MonoBehaviour {
 		}
 	}
 
-	public void SetMorphTarget(string objectName, string morphName, float targetValue, float targetSec, Action<string> callback = null) {
+	public void SetMorphTarget(string objectName, string morphName, float targetValue, float targetSec = 0f, Action<string> callback = null) {
 
 		DeleteTarget( objectName, morphName );		//更新な目標削除
 		// The "*bone*" entry is added blank, with no object name, so Update can never find a part

@@ -53,7 +53,7 @@ public class js5NameText : MonoBehaviour {
 				if (_root._Live.JSBEhav == js5LiveMgr.JSBehavType.優良) {
 					_TextMesh.color = Color.green;
 				}
-				if (_root._Live.JSBEhav == js5LiveMgr.JSBehavType.普通) {
+				if (_root._Live.JSBEhav == js5LiveMgr.JSBehavType.弱弱) {
 					_TextMesh.color = Color.cyan;
 				}
 				if (_root._Live.JSBEhav == js5LiveMgr.JSBehavType.糞蟲) {

@@ -296,10 +296,10 @@ public class js5Sound : MonoBehaviour
 
     public float PlayVoice( js5SndMap.VoiceMap idx, float vol = 0f, float delay = 0f, bool must = false)
     {
-        // A live character that is not in the NON state ignores voices unless must is set; 0.1 is
+        // A live character that is not awake ignores voices unless must is set; 0.1 is
         // still returned as a nominal length.
         if(_Live != null && must == false 
-            && _Live.LiveStatValue != Tags.LIVE_STAT.NON) { 
+            && _Live.LiveStatValue != js5LiveMgr.LiveStat.awake) { 
             return 0.1f; 
         }
         _VoiceStop = false;
@@ -320,7 +320,7 @@ public class js5Sound : MonoBehaviour
         return PlayVoice( idx, vol, delay, true );
     }
 
-    public float PlayVoiceRandom( js5SndMap.VoiceMap[] idxs, float[] vols, float delay = 0f, bool must = false)
+    public float PlayVoiceRandom( js5SndMap.VoiceMap[] idxs, float[] vols = null, float delay = 0f, bool must = false)
     {
         int r = UnityEngine.Random.Range( 0, idxs.Length );
         if( vols == null ) {
@@ -343,7 +343,7 @@ public class js5Sound : MonoBehaviour
 
     public void PlayVoiceLoop( int loop, js5SndMap.VoiceMap[] idxs, float[] vols, float[] delay )
     {
-        if(_Live != null && _Live.LiveStatValue != Tags.LIVE_STAT.NON) { return; }
+        if(_Live != null && _Live.LiveStatValue != js5LiveMgr.LiveStat.awake) { return; }
         if(_PlayingVoiceLoop) { StopVoiceLoop(); }
         _PlayingVoiceLoop = false;
         _czPVL = czPlayVoiceLoop( loop, idxs, vols, delay );

@@ -903,7 +903,7 @@ public class js5World : MonoBehaviour
         _SysMenuOpen = sw;
     }
 
-    public void PrintInfo(string infoText, UnityAction callback)
+    public void PrintInfo(string infoText, UnityAction callback = null)
     {
         _HUDPanel.PrintInfoPanel(infoText, callback);
     }
@@ -1616,7 +1616,7 @@ public class js5World : MonoBehaviour
                 return;
             }
             //クルクルしてるのは縫えないように無視
-            if (_CurrentJSRoot._Think.GetBenkiStep != js5Think.BenkiSteps.standby)
+            if (_CurrentJSRoot._Think.GetBenkiStep != Benki.BenkiStep.none)
             {
                 _CurrentJS = null;
                 _CurrentJSRoot = null;

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.TextMesh (not the real engine): the text and its look as data.
+namespace UnityEngine
+{
+    public class TextMesh : Component
+    {
+        public string text = "";
+        public Color color = Color.white;
+        public int fontSize;
+        public TextAnchor anchor;
+    }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+}
