@@ -35,7 +35,7 @@ namespace JS5Host
 			T c = go.AddComponent<T>();
 			for (Type t = c.GetType(); t != null && t.Assembly != Engine; t = t.BaseType) {
 				foreach (FieldInfo f in t.GetFields(All | BindingFlags.DeclaredOnly)) {
-					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.IsInitOnly || f.GetValue(c) != null) { continue; }
+					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || f.GetValue(c) != null) { continue; }
 					Type ft = f.FieldType;
 					if (ft == typeof(string)) { f.SetValue(c, ""); }
 					else if (ft.IsArray) { f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0)); }
@@ -57,11 +57,6 @@ namespace JS5Host
 		public static void Set(object target, string field, object value)
 		{
 			Field(target.GetType(), field).SetValue(target, value);
-		}
-
-		public static object Get(object target, string field)
-		{
-			return Field(target.GetType(), field).GetValue(target);
 		}
 
 		// ---- physics ----

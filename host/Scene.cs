@@ -27,11 +27,6 @@ namespace JS5Host
 			return go;
 		}
 
-		static GameObject Point(string name, float x, float y, float z)
-		{
-			return Root(name, x, y, z);
-		}
-
 		/// <summary>
 		/// A ground: tagged GROUND, renderer bounds for the field, a box to stand on; the top is
 		/// at the object's y.
@@ -105,6 +100,7 @@ namespace JS5Host
 			GameObject hinge = Go("FootHinge", player, 0.1f, -0.3f, 0.1f);
 			hinge.transform.localRotation = Quaternion.Euler(0f, -180f, 0f);
 			GameObject foot = Go("Foot", hinge, 0f, -0.6f, 0f);
+			foot.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);	// faces the player's forward
 			Box(foot, Vector3.zero, new Vector3(0.15f, 0.15f, 0.25f), true);
 			Set(Add<js5ForceTrigger>(foot), "_Force", 3f);
 			Prefabs.Sound(foot, false);
@@ -139,34 +135,34 @@ namespace JS5Host
 			Trigger("WALL_S", "WALL", 0f, 0.25f, -2.85f, 6f, 0.5f, 0.3f);
 			Trigger("WALL_E", "WALL", 2.85f, 0.25f, 0f, 0.3f, 0.5f, 6f);
 			Trigger("WALL_W", "WALL", -2.85f, 0.25f, 0f, 0.3f, 0.5f, 6f);
-			GameObject[] transPoints = { Point("X_ROOM", 0f, 0.9f, -2f), Point("X_WC", 21f, 0.9f, 0f) };
+			GameObject[] transPoints = { Root("X_ROOM", 0f, 0.9f, -2f), Root("X_WC", 21f, 0.9f, 0f) };
 			Trigger("GIMIC_WCDoor", "GIMIC", 2.6f, 0.9f, -1.2f, 0.6f, 1.8f, 0.8f);
 			Trigger("WC_Door", "GIMIC", 21f, 0.9f, -0.8f, 1f, 1.8f, 0.4f);
 			Trigger("WATER", "WATER", 21f, 0.05f, 2f, 0.4f, 0.1f, 0.4f);
-			Add<Benki>(Point("Benki", 21f, 0f, 2f));
-			GameObject benkiPoint = Point("BenkiPoint", 21f, 0f, 1.6f);
-			Point("BENKI_FALL_POS", 21f, 0.4f, 2f);
-			GameObject bed = Point("JSBed", -2.2f, 0f, -2.2f);
-			GameObject[] bedTurn = { Point("JSBedTurn01", -1.8f, 0f, -2.2f), Point("JSBedTurn02", -2.2f, 0f, -1.8f), Point("JSBedTurn03", -1.8f, 0f, -1.8f) };
-			GameObject toilet = Point("JSToilet", 2.2f, 0f, 2.2f);
-			GameObject toiletTurn = Point("JSToiletTurnPoint", 2.6f, 0f, 2.6f);
-			Point("F_OBJECT", 0f, 0f, 0f);
-			Point("F_UNKO", 0f, 0f, 0f);
-			GameObject foodFolder = Point("F_FOOD", 0f, 0f, 0f);
-			GameObject spawn = Point("SpawnPoint", 0f, 0f, 0.5f);
-			Point("amzDrop_03", 0f, 0f, 2.7f);
-			Point("Bal_OML01", -1.5f, 0f, 4f);
-			Point("Bal_OML02", 0f, 0f, 4.5f);
-			Point("Bal_OML03", 1.5f, 0f, 4f);
+			Add<Benki>(Root("Benki", 21f, 0f, 2f));
+			GameObject benkiPoint = Root("BenkiPoint", 21f, 0f, 1.6f);
+			Root("BENKI_FALL_POS", 21f, 0.4f, 2f);
+			GameObject bed = Root("JSBed", -2.2f, 0f, -2.2f);
+			GameObject[] bedTurn = { Root("JSBedTurn01", -1.8f, 0f, -2.2f), Root("JSBedTurn02", -2.2f, 0f, -1.8f), Root("JSBedTurn03", -1.8f, 0f, -1.8f) };
+			GameObject toilet = Root("JSToilet", 2.2f, 0f, 2.2f);
+			GameObject toiletTurn = Root("JSToiletTurnPoint", 2.6f, 0f, 2.6f);
+			Root("F_OBJECT", 0f, 0f, 0f);
+			Root("F_UNKO", 0f, 0f, 0f);
+			GameObject foodFolder = Root("F_FOOD", 0f, 0f, 0f);
+			GameObject spawn = Root("SpawnPoint", 0f, 0f, 0.5f);
+			Root("amzDrop_03", 0f, 0f, 2.7f);
+			Root("Bal_OML01", -1.5f, 0f, 4f);
+			Root("Bal_OML02", 0f, 0f, 4.5f);
+			Root("Bal_OML03", 1.5f, 0f, 4f);
 			GameObject[] initial = new GameObject[MaxStartNum];
 			float[] ix = { -1f, 1f, 0f, -1f, 1f }, iz = { 0f, 0f, 1f, 1f, -1f };
-			for (int i = 0; i < MaxStartNum; i++) { initial[i] = Point("InitialPoint0" + (i + 1), ix[i], 0f, iz[i]); }
+			for (int i = 0; i < MaxStartNum; i++) { initial[i] = Root("InitialPoint0" + (i + 1), ix[i], 0f, iz[i]); }
 			Add<PosterGimicDDNP>(Trigger("DDNPoster", null, -2.95f, 1.2f, 0f, 1.4f, 1.8f, 1.2f));
 			GameObject shop = Trigger("SHOP", null, 2.95f, 1.2f, 0.8f, 1.4f, 1.8f, 1.2f);
 			Prefabs.Sound(shop, false);
 			PosterGimicSHOP shopPoster = Add<PosterGimicSHOP>(shop);
 			Set(shopPoster, "_JSBox", Prefabs.JSBox);
-			Set(shopPoster, "_DropPoints", new Transform[] { Point("DropPoint01", -1.5f, 1.5f, 1.5f).transform, Point("DropPoint02", 1.5f, 1.5f, -1f).transform });
+			Set(shopPoster, "_DropPoints", new Transform[] { Root("DropPoint01", -1.5f, 1.5f, 1.5f).transform, Root("DropPoint02", 1.5f, 1.5f, -1f).transform });
 
 			// ---- the UI ----
 			GameObject canvas = new GameObject("Canvas", typeof(RectTransform));

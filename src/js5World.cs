@@ -2420,7 +2420,7 @@ public class js5World : MonoBehaviour
     public static void DecryptAes(byte[] src, string iv, out byte[] dst)
     {
         // The output buffer is sized to the ciphertext length, which is always at least the
-        // plaintext length once PKCS7 padding is added. It is filled by a single Read call.
+        // plaintext length once PKCS7 padding is added. It is read until the stream ends.
         dst = new byte[src.Length];
 
         using (RijndaelManaged rijndael = new RijndaelManaged())
@@ -2439,7 +2439,7 @@ public class js5World : MonoBehaviour
                 {
                     using (CryptoStream csDecrypt = new CryptoStream(csEncrypt, decryptor, CryptoStreamMode.Read))
                     {
-                        csDecrypt.Read(dst, 0, dst.Length);
+                        csDecrypt.ReadAtLeast(dst, dst.Length, false);
                     }
                 }
             }

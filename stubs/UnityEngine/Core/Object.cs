@@ -102,10 +102,18 @@ namespace UnityEngine
         // Objects inside the copied hierarchy are pointed at their copies; collections and data classes are copied deeply.
         static object Copy(object v, Dictionary<object, object> map, bool self)
         {
-            if (v == null || v is string || v is Delegate || v.GetType().IsValueType) return v;
+            if (v == null || v is string || v is Delegate) return v;
+            var t = v.GetType();
+            if (t.IsValueType)
+            {
+                // A project's [Serializable] struct is copied field by field, so its Object references are remapped too.
+                if (t.IsPrimitive || t.IsEnum || t.Assembly == stubs || !DataType(t)) return v;
+                var s = RuntimeHelpers.GetUninitializedObject(t);
+                CopyFields(v, s, map);
+                return s;
+            }
             if (map.TryGetValue(v, out var done)) return done;
             if (v is Object && !self) return v;
-            var t = v.GetType();
             if (v is Array a && t.GetArrayRank() == 1)
             {
                 var b = Array.CreateInstance(t.GetElementType(), a.Length);
