@@ -119,7 +119,7 @@ namespace JS5Host
 		}
 
 		/// <summary>
-		/// A box of 8 vertices with the given bounds and blend shapes.
+		/// A box of 8 vertices and 12 triangles with the given bounds and blend shapes.
 		/// </summary>
 		public static Mesh BoxMesh(string name, Vector3 center, Vector3 size, params string[] shapes)
 		{
@@ -130,6 +130,7 @@ namespace JS5Host
 				v[i] = center + Vector3.Scale(size * 0.5f, new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f));
 			}
 			m.vertices = v;
+			m.triangles = new int[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7 };
 			m.bounds = new Bounds(center, size);
 			foreach (string s in shapes) {
 				m.AddBlendShapeFrame(s, 100f, new Vector3[8], new Vector3[8], new Vector3[8]);

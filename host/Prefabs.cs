@@ -176,7 +176,7 @@ namespace JS5Host
 			js5NameText label = Add<js5NameText>(nameText);
 			GameObject panconSpring = Go("PanconSpring", root);
 			js5PanconSpring spring = Add<js5PanconSpring>(panconSpring);
-			GameObject ghostClient = Go("GhostClient", root);
+			GameObject ghostClient = Go("GhostClient", root, 0f, 0f, 0f, null, 8);	// its own layer, the only one the player's sensor layers touch
 			Sphere(ghostClient, new Vector3(0f, 0.1f, 0f), 0.12f, true);
 			Add<js5GhostClient>(ghostClient);
 			GameObject marker = Go("moveMarker", root);
@@ -312,7 +312,7 @@ namespace JS5Host
 			foreach (KeyValuePair<string, GameObject> p in b) {
 				if (p.Value == rig) { continue; }
 				p.Value.tag = "JSGHOST";
-				Body(p.Value, true, p.Key == "hips" ? 0.5f : 0.1f);
+				Body(p.Value, true, p.Key == "hips" ? 0.23f : 0.1f);	// the hips about 1/11 of the whole, as in an 11-bone ragdoll
 				Box(p.Value, Vector3.zero, Vector3.one * (p.Key == "head" ? 0.05f : 0.025f), true);
 			}
 			foreach (KeyValuePair<string, GameObject> p in b) {

@@ -48,6 +48,16 @@ namespace JS5Host
 		}
 
 		/// <summary>
+		/// A solid wall from 0.5 below the floor to 2.5 above it: a box collider without a rigidbody.
+		/// </summary>
+		static GameObject Wall(string name, float x, float z, float sx, float sz)
+		{
+			GameObject go = Root(name, x, 1f, z);
+			Box(go, Vector3.zero, new Vector3(sx, 3f, sz));
+			return go;
+		}
+
+		/// <summary>
 		/// Resets the engine, builds the prefabs and the scene, and runs the scene's first frame
 		/// (Awake, Start and the first Update), as the player does on loading it.
 		/// </summary>
@@ -58,6 +68,10 @@ namespace JS5Host
 			EngineLoop.SetExecutionOrder(typeof(js5SystemMenu), -100);
 			EngineLoop.SetExecutionOrder(typeof(js5Feeding), -100);
 			EngineLoop.SetExecutionOrder(typeof(js5BoneController), 100);
+			// Layer collision matrix: the player's sensor layers 10, 16 and 17 touch only the creatures' GhostClient layer 8.
+			foreach (int layer in new[] { 10, 16, 17 }) {
+				for (int i = 0; i < 32; i++) { Physics.IgnoreLayerCollision(layer, i, i != 8); }
+			}
 			Prefabs.Make();
 			_Roots = new List<GameObject>();
 
@@ -71,6 +85,9 @@ namespace JS5Host
 			GameObject player = Root("Player", 0f, 0.9f, -2f, "Player");
 			FirstPersonController fpsc = Add<FirstPersonController>(player);
 			Body(player, true);
+			CapsuleCollider controller = player.AddComponent<CapsuleCollider>();	// the CharacterController's shape, which the posters and boxes sense
+			controller.height = 1.8f;
+			controller.radius = 0.5f;
 			js5Sound playerSound = Prefabs.Sound(player, false);
 			js5Player js5player = Add<js5Player>(player);
 			GageScript gage = Add<GageScript>(player);
@@ -126,11 +143,19 @@ namespace JS5Host
 			GameObject[] grounds = {
 				Ground("FLOOR_BASE", -3f, 3f, -3f, 3f, 0f),
 				Ground("TANK_BASE", 1.8f, 3f, -3f, -1.8f, 0.05f),
-				Ground("BAL_BASE", -3f, 3f, 3.2f, 5.2f, 0f),
+				Ground("BAL_BASE", -3f, 3f, 3f, 5.2f, 0f),
 				Ground("WC_BASE", 19f, 23f, -1f, 3f, 0f) };
-			GameObject[] walls = { Root("Wall_ROOM", 0f, 1f, 3.1f), Root("Wall_WC", 19f, 1f, 1f) };
-			Box(walls[0], Vector3.zero, new Vector3(6f, 2f, 0.2f));
-			Box(walls[1], Vector3.zero, new Vector3(0.2f, 2f, 4f));
+			// The walls round the room and the balcony (the east one faces the WC; the sliding-door wall between them is open
+			// 2 m in the middle, where the JS walk) and round the WC (the west one faces the room).
+			GameObject[] walls = { Wall("Wall_ROOM", 3.1f, 1.1f, 0.2f, 8.6f), Wall("Wall_WC", 19f, 1f, 0.2f, 4.4f) };
+			Wall("Wall_ROOM_W", -3.1f, 1.1f, 0.2f, 8.6f);
+			Wall("Wall_ROOM_S", 0f, -3.1f, 6f, 0.2f);
+			Wall("Wall_BAL_N", 0f, 5.3f, 6f, 0.2f);
+			Wall("Wall_SASSI_W", -2f, 3.1f, 2f, 0.2f);
+			Wall("Wall_SASSI_E", 2f, 3.1f, 2f, 0.2f);
+			Wall("Wall_WC_E", 23.1f, 1f, 0.2f, 4.4f);
+			Wall("Wall_WC_N", 21f, 3.1f, 4f, 0.2f);
+			Wall("Wall_WC_S", 21f, -1.1f, 4f, 0.2f);
 			Trigger("WALL_N", "WALL", 0f, 0.25f, 2.85f, 6f, 0.5f, 0.3f);
 			Trigger("WALL_S", "WALL", 0f, 0.25f, -2.85f, 6f, 0.5f, 0.3f);
 			Trigger("WALL_E", "WALL", 2.85f, 0.25f, 0f, 0.3f, 0.5f, 6f);
@@ -139,7 +164,9 @@ namespace JS5Host
 			Trigger("GIMIC_WCDoor", "GIMIC", 2.6f, 0.9f, -1.2f, 0.6f, 1.8f, 0.8f);
 			Trigger("WC_Door", "GIMIC", 21f, 0.9f, -0.8f, 1f, 1.8f, 0.4f);
 			Trigger("WATER", "WATER", 21f, 0.05f, 2f, 0.4f, 0.1f, 0.4f);
-			Add<Benki>(Root("Benki", 21f, 0f, 2f));
+			GameObject benki = Root("Benki", 21f, 0f, 2f);
+			Box(benki, new Vector3(0f, 0.9f, 0f), new Vector3(1.2f, 1.8f, 1.2f), true);	// the player at the toilet
+			Add<Benki>(benki);
 			GameObject benkiPoint = Root("BenkiPoint", 21f, 0f, 1.6f);
 			Root("BENKI_FALL_POS", 21f, 0.4f, 2f);
 			GameObject bed = Root("JSBed", -2.2f, 0f, -2.2f);
@@ -247,7 +274,7 @@ namespace JS5Host
 
 			// ---- serialized references ----
 			Sprite[] feedMenu = new Sprite[9], partMenu = new Sprite[9];
-			for (int i = 0; i < 9; i++) { feedMenu[i] = Spr("FeedMenu" + i); partMenu[i] = Spr("PartMenu" + i); }
+			for (int i = 0; i < 9; i++) { feedMenu[i] = i == 3 || i == 7 ? null : Spr("FeedMenu" + i); partMenu[i] = Spr("PartMenu" + i); }	// the feeding pie leaves slots 3 and 7 empty
 
 			Set(w, "_JSPrefab", Prefabs.JS);
 			Set(w, "_SpawnPoint", spawn);

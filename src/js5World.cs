@@ -1969,6 +1969,7 @@ public class js5World : MonoBehaviour
         {
             Application.CancelQuit();
             _HUDPanel.PrintEndDialog = true;
+            return;
         }
 
         // A quit that does not come from ExitGame is cancelled and the flag is raised. Update then

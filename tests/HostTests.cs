@@ -39,6 +39,7 @@ public class HostTests
       Assert.NotEqual(tired[i], js[i]._Live.Tired);
     }
 
+    Commands.Run("quit");   // in play the first close only shows the end dialog
     Assert.Equal("", Commands.Run("quit"));
     Assert.True(EngineLoop.HasQuit);
     Assert.True(File.Exists("SaveData/im_sys.js5"));

@@ -35,7 +35,7 @@ namespace UnityEngine.AI
         public bool SetDestination(Vector3 target)
         {
             if (!isActiveAndEnabled) return false;
-            _destination = target;
+            _destination = new Vector3(target.x, transform.position.y, target.z);	// snapped down to the (flat) NavMesh the agent walks on
             hasPath = true;
             return true;
         }
@@ -49,11 +49,12 @@ namespace UnityEngine.AI
             return true;
         }
 
-        // Walks toward the destination at speed, stopping stoppingDistance short of it, and turns toward the walk.
+        // Walks toward the destination at speed until within stoppingDistance of it (the last step ends inside, as the
+        // real agent's braking does), and turns toward the walk.
         internal override void EngineUpdate()
         {
             Vector3 pos = transform.position, to = _destination - pos;
-            float dist = to.magnitude, step = hasPath && !isStopped ? Mathf.Min(speed * Time.deltaTime, dist - stoppingDistance) : 0f;
+            float dist = to.magnitude, step = hasPath && !isStopped && dist > stoppingDistance ? Mathf.Min(speed * Time.deltaTime, dist) : 0f;
             if (step <= 0f) { velocity = Vector3.zero; return; }
             Vector3 move = to / dist * step;
             velocity = move / Time.deltaTime;

@@ -16,7 +16,7 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
+        public Quaternion localRotation { get => _localRotation; set => _localRotation = Quaternion.Normalize(value); }  // kept unit length, as Unity does (zero gives identity)
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
         public Vector3 position
@@ -28,7 +28,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
-            set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+            set => _localRotation = _parent == null ? Quaternion.Normalize(value) : Quaternion.Inverse(_parent.rotation) * Quaternion.Normalize(value);
         }
 
         public Vector3 lossyScale => _parent == null ? _localScale : Mul(_parent.lossyScale, _localScale);

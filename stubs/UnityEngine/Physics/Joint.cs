@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Joint, CharacterJoint and SoftJointLimit (not the real engine): the settings only, no joint solving.
+// Stand-in for UnityEngine.Joint, CharacterJoint and SoftJointLimit (not the real engine): the settings; Physics' step moves the bodies a joint links as one, with no joint solving.
 namespace UnityEngine
 {
     public struct SoftJointLimit

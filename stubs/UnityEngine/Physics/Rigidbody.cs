@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         internal const float SleepTime = 0.4f;   // seconds at rest before the body sleeps
 
-        [NonSerialized] internal Vector3 _velocity, _angularVelocity;
+        [NonSerialized] internal Vector3 _velocity, _angularVelocity, _stepVelocity;   // _stepVelocity: at the end of the last step
         [NonSerialized] internal bool _movePos, _moveRot;
         [NonSerialized] internal Vector3 _movePosition, _contactVelocity, _moved;
         [NonSerialized] internal Quaternion _moveRotation;
