@@ -100,7 +100,7 @@ namespace JS5Host
 			GameObject rightHand = Go("RightHand", hands, 0.12f, 0f, 0f);
 			GameObject leftHand = Go("LeftHand", hands, -0.12f, 0f, 0f);
 			HandScript hand = Add<HandScript>(hands);
-			GameObject home = Go("Home", cam, 0.1f, -0.3f, 0.5f);
+			GameObject home = Go("Home", cam, 0.1f, -0.3f, 1.1f);	// 1 m and more ahead, so looking down brings it within 0.5 m of the floor: a gentle put-down
 			GameObject upper = Go("HangUpperTarget", cam, 0.1f, -0.1f, 0.45f);
 			GameObject throwFirst = Go("ThrowFirstPos", cam, 0.15f, -0.45f, 0.3f);
 			GameObject throwEnd = Go("ThrowEndPos", cam, 0.1f, -0.2f, 0.7f);

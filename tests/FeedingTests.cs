@@ -312,7 +312,8 @@ public class FeedingTests
     Run("wait 1");
     Assert.Equal(0f, cover.color.a);
 
-    Walk("S", 0.4f);
+    Run("look 90 0");                                // turns round to face the door: the wall stops a walk backwards short of it
+    Walk("W", 0.4f);
     Assert.Contains("[1] 部屋へ戻る", Commands.Show());
     Run("press 1", "wait 1.5");
     Assert.Equal("ROOM", World.PlayerArea);

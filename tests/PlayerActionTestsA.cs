@@ -173,6 +173,23 @@ public class PlayerActionTestsA
     Assert.False(JS._Ghost.IsRagdoll());                 // back on its feet
   }
 
+  [Fact]
+  public void J16_LookingDownPutsTheLiftedCreatureDownStandingAndSmiling()
+  {
+    NewGame();
+    CallOver();
+    Commands.Run("wait 1");
+    Commands.Run("press Q");
+    Commands.Run("wait 1.5");
+    Assert.Same(JS, World.HandedJS);
+    Commands.Run("look 0 -45");                          // straight down: the hand comes within 0.5 m of the floor
+    Commands.Run("wait 1");
+    Commands.Run("press Q");
+    Assert.Null(World.HandedJS);
+    Assert.False(JS._Ghost.IsRagdollSwitch());          // set on its feet, no fall
+    Assert.Equal(js5Face.JsFacePreset.笑顔中, JS._Face.CurrentFaceType.preset);
+  }
+
   // ---- the rules ----
 
   [Fact]

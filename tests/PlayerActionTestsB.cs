@@ -37,7 +37,7 @@ public class PlayerActionTestsB
   /// </summary>
   static void Aim(Transform from, Vector3 at, bool level = false)
   {
-    for (int i = 0; i < 3; i++) {
+    for (int i = 0; i < 10; i++) {
       Vector3 d = at - from.position, cam = Camera.main.transform.eulerAngles;
       float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
       float pitch = level ? 0f : -Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
@@ -140,6 +140,7 @@ public class PlayerActionTestsB
     Assert.Equal("Mochi", GameObject.Find("NameField").GetComponent<InputField>().text);
     Run("type");
     Run("press Return");
+    Run("wait 0.5");
     Assert.Equal("", js._Live.MyName);
     shown = Commands.Show();
     Assert.DoesNotContain("[label]", shown);

@@ -1,10 +1,11 @@
-// Stand-in for the game's modified Standard Assets FirstPersonController (not the real asset): cursor lock flag, MenuOn/MouseLock switches, W/A/S/D walking and mouse look.
+// Stand-in for the game's modified Standard Assets FirstPersonController (not the real asset): cursor lock flag, MenuOn/MouseLock switches, W/A/S/D walking that stops at static colliders, and mouse look.
 using UnityEngine;
 
 namespace UnityStandardAssets.Characters.FirstPerson
 {
 	public class FirstPersonController : MonoBehaviour
 	{
+		const float StepOffset = 0.3f;	// what the player steps over, as a CharacterController's stepOffset
 		[SerializeField] float m_WalkSpeed = 2.5f;
 		[SerializeField] float m_LookSensitivity = 2f;
 		[SerializeField] float m_TargetFOV = 60f;
@@ -44,7 +45,25 @@ namespace UnityStandardAssets.Characters.FirstPerson
 			forward.y = 0f;
 			right.y = 0f;
 			Vector3 move = forward.normalized * v + right.normalized * h;
-			transform.position = transform.position + move.normalized * (m_WalkSpeed * Time.deltaTime);
+			Vector3 step = move.normalized * (m_WalkSpeed * Time.deltaTime);
+			if (!Blocked(new Vector3(step.x, 0f, 0f))) transform.position += new Vector3(step.x, 0f, 0f);
+			if (!Blocked(new Vector3(0f, 0f, step.z))) transform.position += new Vector3(0f, 0f, step.z);
+		}
+
+		// As a CharacterController stops: whether the player's capsule moved by step would overlap a static solid collider
+		// that rises above its feet by more than StepOffset.
+		bool Blocked(Vector3 step)
+		{
+			CapsuleCollider own = GetComponent<CapsuleCollider>();
+			if (own == null) return false;
+			Bounds b = own.bounds;
+			Vector3 lo = b.min + step, hi = b.max + step;
+			foreach (Collider c in EngineLoop.Components<Collider>()) {
+				if (c == own || !c.enabled || c.isTrigger || c.attachedRigidbody != null) continue;
+				Bounds s = c.bounds;
+				if (s.max.y > lo.y + StepOffset && hi.y > s.min.y && lo.x < s.max.x && hi.x > s.min.x && lo.z < s.max.z && hi.z > s.min.z) return true;
+			}
+			return false;
 		}
 	}
 }
