@@ -17,9 +17,7 @@ namespace UnityEngine.AI
         [field: NonSerialized] public bool hasPath { get; private set; }
         [field: NonSerialized] public Vector3 velocity { get; set; }
         public bool pathPending => false;
-        public bool isOnNavMesh => true;
 
-        public Vector3 destination { get => _destination; set => SetDestination(value); }
         // The distance left along the path; 0 without one.
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, _destination) : 0f;
         // Toward the destination at speed; zero without a path or once within stoppingDistance.

@@ -77,12 +77,10 @@ namespace UnityEngine
                     if (k + e.time >= from && k + e.time < to) gameObject.SendMessage(e.method, e.parameter);
         }
 
-        public bool IsInTransition(int layerIndex) { return _next != null; }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             if (_current == null) return new AnimatorStateInfo();
-            return new AnimatorStateInfo(_current.name, _time, _current.length);
+            return new AnimatorStateInfo(_current.name, _time);
         }
 
         AnimParam Param(string name)
@@ -92,24 +90,19 @@ namespace UnityEngine
             return p;
         }
 
-        public void SetFloat(string name, float value) { Param(name).value = value; }
         public void SetFloat(string name, float value, float dampTime, float deltaTime)
         {
             AnimParam p = Param(name);
             p.value = dampTime <= 0f ? value : p.value + (value - p.value) * Mathf.Clamp01(deltaTime / dampTime);
         }
-        public float GetFloat(string name) { return Param(name).value; }
         public void SetInteger(string name, int value) { Param(name).value = value; }
-        public int GetInteger(string name) { return (int)Param(name).value; }
         public void SetBool(string name, bool value) { Param(name).value = value ? 1f : 0f; }
-        public bool GetBool(string name) { return Param(name).value != 0f; }
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
             while (_layerWeights.Count <= layerIndex) _layerWeights.Add(0f);
             _layerWeights[layerIndex] = weight;
         }
-        public float GetLayerWeight(int layerIndex) { return layerIndex < _layerWeights.Count ? _layerWeights[layerIndex] : 0f; }
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
         {
@@ -123,20 +116,16 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         int _shortNameHash, _fullPathHash;
-        float _normalizedTime, _length;
+        float _normalizedTime;
 
-        internal AnimatorStateInfo(string name, float normalizedTime, float length)
+        internal AnimatorStateInfo(string name, float normalizedTime)
         {
             _shortNameHash = Animator.StringToHash(name);
             _fullPathHash = Animator.StringToHash("Base Layer." + name);
             _normalizedTime = normalizedTime;
-            _length = length;
         }
 
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == _shortNameHash || h == _fullPathHash; }
         public float normalizedTime { get { return _normalizedTime; } }
-        public float length { get { return _length; } }
-        public int shortNameHash { get { return _shortNameHash; } }
-        public int fullPathHash { get { return _fullPathHash; } }
     }
 }

@@ -5,9 +5,6 @@ namespace UnityEngine
     {
         int _samples, _channels, _frequency;
 
-        public int samples { get { return _samples; } }
-        public int channels { get { return _channels; } }
-        public int frequency { get { return _frequency; } }
         public float length { get { return _frequency > 0 ? (float)_samples / _frequency : 0f; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)

@@ -48,8 +48,6 @@ namespace UnityEngine
             EngineLoop.SyncTree(this);
         }
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         internal Component AddRaw(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
@@ -98,8 +96,6 @@ namespace UnityEngine
             return default;
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (!activeInHierarchy || IsPrefab) return;
@@ -130,7 +126,5 @@ namespace UnityEngine
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag) => Live.Where(g => g.tag == tag).ToArray();
-
-        public static GameObject FindWithTag(string tag) => Live.FirstOrDefault(g => g.tag == tag);
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
         public static float deltaTime => 1f / 60f;
         public static float fixedDeltaTime => 1f / 60f;
-        public static float timeScale { get; set; } = 1f;
     }
 
     public static class Random
@@ -24,16 +23,6 @@ namespace UnityEngine
         public static Vector2 insideUnitCircle
         {
             get { Vector2 v; do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.x * v.x + v.y * v.y > 1f); return v; }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get { Vector3 v; do v = insideUnitSphere; while (v.sqrMagnitude < 1e-6f); return v.normalized; }
         }
     }
 

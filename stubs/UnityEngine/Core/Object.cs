@@ -31,13 +31,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) { if (obj != null) EngineLoop.Destroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj) => EngineLoop.Kill(obj, true);
-
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null, default);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, position, rotation);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, null, default);
 
         static T Clone<T>(T original, Transform parent, Vector3? position, Quaternion rotation) where T : Object
         {

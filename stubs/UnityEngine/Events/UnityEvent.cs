@@ -3,17 +3,13 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
 	[System.Serializable]
 	public class UnityEvent
 	{
 		[System.NonSerialized] UnityAction _calls;
 		public void AddListener(UnityAction call) { _calls += call; }
-		public void RemoveListener(UnityAction call) { _calls -= call; }
-		public void RemoveAllListeners() { _calls = null; }
 		public void Invoke() { if (_calls != null) _calls(); }
 	}
 
@@ -22,8 +18,6 @@ namespace UnityEngine.Events
 	{
 		[System.NonSerialized] UnityAction<T0> _calls;
 		public void AddListener(UnityAction<T0> call) { _calls += call; }
-		public void RemoveListener(UnityAction<T0> call) { _calls -= call; }
-		public void RemoveAllListeners() { _calls = null; }
 		public void Invoke(T0 arg0) { if (_calls != null) _calls(arg0); }
 	}
 }

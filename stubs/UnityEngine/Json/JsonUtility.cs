@@ -23,15 +23,6 @@ namespace UnityEngine
             return s.ToString();
         }
 
-        public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
-
-        public static object FromJson(string json, Type type)
-        {
-            object o = Activator.CreateInstance(type, true);
-            FromJsonOverwrite(json, o);
-            return o;
-        }
-
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             ReadObject(Parse(json), objectToOverwrite);

@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public Vector3 velocity { get => _velocity; set { _velocity = value; WakeUp(); } }
         public Vector3 angularVelocity { get => _angularVelocity; set { _angularVelocity = value; WakeUp(); } }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         // Force and Acceleration act over one physics step; Force and Impulse are divided by the mass.
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (!isKinematic) velocity += Change(force, mode); }
@@ -41,7 +39,6 @@ namespace UnityEngine
         public void MoveRotation(Quaternion rot) { _moveRot = true; _moveRotation = rot; }
 
         public bool IsSleeping() => _restTime >= SleepTime;
-        public void Sleep() { _velocity = _angularVelocity = Vector3.zero; _restTime = SleepTime; }
         public void WakeUp() => _restTime = 0f;
     }
 }

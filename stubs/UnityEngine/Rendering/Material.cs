@@ -31,16 +31,11 @@ namespace UnityEngine
             return p;
         }
 
-        public bool HasProperty(string name) { return Get(name, false) != null; }
         public Color GetColor(string name) { Prop p = Get(name, false); return p == null ? Color.clear : p.color; }
         public void SetColor(string name, Color value) { Get(name, true).color = value; }
-        public float GetFloat(string name) { Prop p = Get(name, false); return p == null ? 0f : p.value; }
         public void SetFloat(string name, float value) { Get(name, true).value = value; }
         public Texture GetTexture(string name) { Prop p = Get(name, false); return p == null ? null : p.texture; }
         public void SetTexture(string name, Texture value) { Get(name, true).texture = value; }
-
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
     }
 
     public class Shader : Object

@@ -1,11 +1,11 @@
-// Stand-in for UnityEngine.Mesh (not the real engine): vertices, triangles, normals, bounds and blend shape names as data.
+// Stand-in for UnityEngine.Mesh (not the real engine): vertices, triangles, bounds and blend shape names as data.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Mesh : Object
     {
-        Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
+        Vector3[] _vertices = new Vector3[0];
         int[] _triangles = new int[0];
         List<string> _blendShapes = new List<string>();
         internal MeshFilter _owner;
@@ -13,18 +13,7 @@ namespace UnityEngine
         public Bounds bounds;
 
         public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = (Vector3[])value.Clone(); } }
-        public Vector3[] normals { get { return (Vector3[])_normals.Clone(); } set { _normals = (Vector3[])value.Clone(); } }
         public int[] triangles { get { return (int[])_triangles.Clone(); } set { _triangles = (int[])value.Clone(); } }
-
-        public void RecalculateBounds()
-        {
-            if (_vertices.Length == 0) { bounds = new Bounds(); return; }
-            Bounds b = new Bounds(_vertices[0], Vector3.zero);
-            foreach (Vector3 v in _vertices) b.Encapsulate(v);
-            bounds = b;
-        }
-
-        public void RecalculateNormals() { }
 
         public int blendShapeCount { get { return _blendShapes.Count; } }
         public string GetBlendShapeName(int shapeIndex) { return _blendShapes[shapeIndex]; }
@@ -38,7 +27,7 @@ namespace UnityEngine
 
         internal Mesh Copy()
         {
-            return new Mesh { name = name + " Instance", _vertices = _vertices, _normals = _normals, _triangles = _triangles, _blendShapes = new List<string>(_blendShapes), bounds = bounds };
+            return new Mesh { name = name + " Instance", _vertices = _vertices, _triangles = _triangles, _blendShapes = new List<string>(_blendShapes), bounds = bounds };
         }
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
         public int sortingOrder;
         Material[] _materials = new Material[0];
 
-        public bool isVisible { get { return true; } }
-
         public Material sharedMaterial
         {
             get { return _materials.Length > 0 ? _materials[0] : null; }

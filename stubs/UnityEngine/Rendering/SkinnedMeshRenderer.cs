@@ -8,8 +8,6 @@ namespace UnityEngine
         public Mesh sharedMesh;
         public SkinQuality quality;
         public bool skinnedMotionVectors = true;
-        public Transform[] bones = new Transform[0];
-        public Transform rootBone;
         List<float> _weights = new List<float>();
 
         public float GetBlendShapeWeight(int index) { return index < _weights.Count ? _weights[index] : 0f; }

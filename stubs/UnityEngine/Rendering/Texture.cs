@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Texture and Texture2D (not the real engine): a blank image of a size; EncodeToPNG writes a valid blank (black) PNG of it.
-using System;
 using System.IO;
 using System.IO.Compression;
 

@@ -7,8 +7,6 @@ namespace UnityEngine.UI
 {
 	public class Selectable : UIBehaviour
 	{
-		[SerializeField] bool m_Interactable = true;
-		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 	}
 
 	public class Button : Selectable
@@ -25,7 +23,6 @@ namespace UnityEngine.UI
 		[SerializeField] float m_Value;
 		UnityEvent<float> m_OnValueChanged = new UnityEvent<float>();
 
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
 		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
 		public float value { get { return m_Value; } set { Set(value); } }
@@ -94,8 +91,6 @@ namespace UnityEngine.UI
 
 		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
 		public bool isFocused { get { return m_Focused; } }
-		public UnityEvent<string> onValueChanged { get { return m_OnValueChanged; } }
-		public UnityEvent<string> onEndEdit { get { return m_OnEndEdit; } }
 
 		// Like Unity, the shown label follows the text and a change from code fires onValueChanged.
 		public string text
