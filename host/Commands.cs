@@ -121,7 +121,7 @@ namespace JS5Host
 		}
 
 		/// <summary>
-		/// The screen: the UI texts shown, the name labels, and the creatures and objects with
+		/// The screen: the UI texts shown, the arrow cursor, the name labels, and the creatures and objects with
 		/// their positions and animator states.
 		/// </summary>
 		public static string Show()
@@ -134,6 +134,9 @@ namespace JS5Host
 				if (t != null && t.text != "" && t.color.a > 0f && !OffScreen(go)) {
 					string name = go.name == "Text" || go.name == "Label" ? go.transform.parent.name : go.name;
 					sb.Append("[text] " + name + ": " + t.text.Replace("\n", " / ") + "\n");
+				}
+				if (go.GetComponent<ArrowCursor>() != null && go.GetComponentsInChildren<Renderer>().Any(r => r.enabled)) {
+					sb.Append("[arrow] " + V(go.transform.position) + "\n");
 				}
 				TextMesh label = go.GetComponent<TextMesh>();
 				if (label != null && label.text != "" && go.GetComponent<Renderer>().enabled) {

@@ -48,12 +48,12 @@ namespace JS5Host
 		}
 
 		/// <summary>
-		/// A solid wall from 0.5 below the floor to 2.5 above it: a box collider without a rigidbody.
+		/// A solid wall from 0.5 below the floor to 3.5 above it (into the ceiling): a box collider without a rigidbody.
 		/// </summary>
 		static GameObject Wall(string name, float x, float z, float sx, float sz)
 		{
-			GameObject go = Root(name, x, 1f, z);
-			Box(go, Vector3.zero, new Vector3(sx, 3f, sz));
+			GameObject go = Root(name, x, 1.5f, z);
+			Box(go, Vector3.zero, new Vector3(sx, 4f, sz));
 			return go;
 		}
 
@@ -149,8 +149,9 @@ namespace JS5Host
 			// 2 m in the middle, where the JS walk) and round the WC (the west one faces the room).
 			GameObject[] walls = { Wall("Wall_ROOM", 3.1f, 1.1f, 0.2f, 8.6f), Wall("Wall_WC", 19f, 1f, 0.2f, 4.4f) };
 			Wall("Wall_ROOM_W", -3.1f, 1.1f, 0.2f, 8.6f);
-			Wall("Wall_ROOM_S", 0f, -3.1f, 6f, 0.2f);
-			Wall("Wall_BAL_N", 0f, 5.3f, 6f, 0.2f);
+			Wall("Wall_ROOM_S", 0f, -3.1f, 6.4f, 0.2f);
+			Wall("Wall_BAL_N", 0f, 5.3f, 6.4f, 0.2f);
+			Box(Root("CEILING", 0f, 3f, 1.1f), Vector3.zero, new Vector3(6.4f, 1f, 8.6f));	// over the room and the balcony
 			Wall("Wall_SASSI_W", -2f, 3.1f, 2f, 0.2f);
 			Wall("Wall_SASSI_E", 2f, 3.1f, 2f, 0.2f);
 			Wall("Wall_WC_E", 23.1f, 1f, 0.2f, 4.4f);
@@ -301,6 +302,7 @@ namespace JS5Host
 			Set(w, "_JSToilet", toilet);
 			Set(w, "_JSToiletTurnPoint", toiletTurn);
 			Set(w, "_BenkiPoint", benkiPoint);
+			Set(w, "_OpenSassi", true);	// the sliding-door opening between room and balcony is open
 
 			Set(input, "_FPSC", fpsc);
 			Set(input, "_HUD", hudPanel);

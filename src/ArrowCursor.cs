@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Arrow cursor over the pointed creature or object. It keeps above its target each frame and
-/// stays where it is while the target is null.
+/// hides while the target is null.
 /// </summary>
 public class ArrowCursor : MonoBehaviour {
 
@@ -15,6 +15,7 @@ public class ArrowCursor : MonoBehaviour {
     {
         if (_TargetObject == null)
         {
+            CursorRenderer(false);
             return;
         }
         transform.position = _TargetObject.transform.position + _Offset;

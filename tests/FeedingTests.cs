@@ -112,6 +112,8 @@ public class FeedingTests
     Assert.All(foods, f => Assert.False(f.GetComponent<js5ObjectPositioner>().PlayerKeeping));
     Vector3 centre = foods.Aggregate(Vector3.zero, (s, f) => s + f.transform.position) / 10f;
     Assert.All(foods, f => Assert.Equal(0.1f, Vector3.Distance(new Vector3(f.transform.position.x, 0f, f.transform.position.z), new Vector3(centre.x, 0f, centre.z)), 1));
+    Run("wait 1");
+    Assert.All(foods, f => Assert.True(f.GetComponent<js5ObjectPositioner>().ObjectOnGround));   // none stays perched on a neighbour
 
     Choose(1, 1);     // F is free again
     Assert.Single(Tagged("KONPEITO"));
@@ -298,7 +300,8 @@ public class FeedingTests
     NewGame();
     Transform player = GameObject.Find("Player").transform;
     Image cover = GameObject.Find("TitlePanel").GetComponent<Image>();
-    Walk("D", 0.8f);
+    Run("look 45 0");                                // faces the door
+    Walk("W", 0.8f);
     Assert.Contains("[1] 便所へ行く", Commands.Show());
     Vector3 at = player.position;
     Run("press 1");
@@ -311,10 +314,7 @@ public class FeedingTests
     Assert.Equal(GameObject.Find("X_WC").transform.position, player.position);
     Run("wait 1");
     Assert.Equal(0f, cover.color.a);
-
-    Run("look 90 0");                                // turns round to face the door: the wall stops a walk backwards short of it
-    Walk("W", 0.4f);
-    Assert.Contains("[1] 部屋へ戻る", Commands.Show());
+    Assert.Contains("[1] 部屋へ戻る", Commands.Show());   // arrived touching the WC's door
     Run("press 1", "wait 1.5");
     Assert.Equal("ROOM", World.PlayerArea);
     Assert.Equal(GameObject.Find("X_ROOM").transform.position, player.position);

@@ -79,10 +79,11 @@ public class LifeTestsB
   }
 
   [Fact]
-  public void OnTheBalconyWithThePlayerAwayItWalksTheBalconyPoints()
+  public void OnTheBalconyWithThePlayerAwayItWalksTheBalconyPointsAndDashesInWhenHeComesBack()
   {
     js5Root js = NewGame(1)[0];
     js.transform.position = new Vector3(0f, 0f, 4f);
+    PlayerToWC();
     Vector3[] points = { GameObject.Find("Bal_OML01").transform.position, GameObject.Find("Bal_OML02").transform.position, GameObject.Find("Bal_OML03").transform.position };
     bool reached = false;
     for (int i = 0; i < 16 && !reached; i++) {
@@ -93,6 +94,17 @@ public class LifeTestsB
     Assert.Equal(js5Think.ThinkMode.inBalcony, js._Think.Mode);
     Assert.Equal("BAL_BASE", js._Sensor.MyAreaName);
     Assert.Equal(0f, js._Sound.VoiceVolume);
+
+    // Back in the room (the balcony's sliding door is open): it sets off for amzDrop_03.
+    Vector3 exit = GameObject.Find("amzDrop_03").transform.position;
+    Commands.Run("press 1");
+    bool dash = false;
+    for (int i = 0; i < 300 && !dash; i++) {
+      EngineLoop.Step();
+      Vector3 to = exit - js.transform.position;
+      dash = World.PlayerArea == "ROOM" && Mathf.Abs(js._AIC.agent.remainingDistance - new Vector3(to.x, 0f, to.z).magnitude) < 0.01f;
+    }
+    Assert.True(dash);
   }
 
   [Fact]
@@ -190,6 +202,21 @@ public class LifeTestsB
     PlayerToWC();
     Assert.Equal(0f, js._Sound.VoiceVolume);
     Assert.Equal(0f, js._Sound.EffectVolume);
+  }
+
+  [Fact]
+  public void SentBeyondTheBalconyItStopsAtTheFloorsEdge()
+  {
+    js5Root js = NewGame(1)[0];
+    js.RootPause = true;                                  // no thinking of its own
+    GameObject beyond = new GameObject("Beyond");
+    beyond.transform.position = new Vector3(0f, 0f, 9f);
+    js.transform.position = new Vector3(0f, 0f, 0f);
+    js._AIC.SetTarget(beyond.transform);
+    Commands.Run("wait 8");
+    Assert.True(js._AIC.IsArrived());
+    Assert.InRange(js.transform.position.z, 4.5f, 5.2f);
+    Assert.InRange(js.transform.position.y, -0.05f, 0.05f);
   }
 
   static void Ledge(string name, string tag, Vector3 top)

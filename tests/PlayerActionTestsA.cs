@@ -50,7 +50,14 @@ public class PlayerActionTestsA
     CallOver();
     Assert.Same(JS.gameObject, World.GetCurrentJSGo());
     Assert.Same(JS, World.GetCurrentJSRoot());
-    Assert.Same(JS.gameObject, GameObject.Find("ArrowCursor(Clone)").GetComponent<ArrowCursor>()._TargetObject);
+    GameObject arrow = GameObject.Find("ArrowCursor(Clone)");
+    Assert.Same(JS.gameObject, arrow.GetComponent<ArrowCursor>()._TargetObject);
+    Assert.True(arrow.GetComponentInChildren<Renderer>().enabled);
+
+    Commands.Run("look 90 0");                           // turns away: no target, no arrow
+    Commands.Run("wait 0.5");
+    Assert.Null(World.GetCurrentJSGo());
+    Assert.False(arrow.GetComponentInChildren<Renderer>().enabled);
   }
 
   [Fact]

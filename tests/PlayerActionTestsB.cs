@@ -315,6 +315,28 @@ public class PlayerActionTestsB
     Assert.True(js._Live.HitPoints < hp - 5f);
   }
 
+  // Hard throws into the north-west corner, and up over the north wall's top: the ball stays in the room.
+  [Theory]
+  [InlineData(-9f, 6f)]
+  [InlineData(-1f, 12f)]
+  public void AHardThrowStaysInTheRoom(float dx, float dy)
+  {
+    NewGame(2);
+    GameObject ball = GameObject.FindGameObjectsWithTag("TOY").Single();
+    WalkUpTo(ball, () => World.GetCurrentObjectGO() == ball && World.GetCurrentJSGo() == null);
+    Run("press E");
+    Run("wait 1");
+    Aim(Camera.main.transform, new Vector3(0f, 1.5f, 9f), true);
+    Run(string.Format(CultureInfo.InvariantCulture, "look {0} {1}", dx, dy));
+    Run("hold Space");
+    Run("wait 1");
+    Run("release Space");
+    Run("wait 3");
+    Assert.True(ball != null);
+    Assert.InRange(ball.transform.position.x, -3f, 3f);
+    Assert.InRange(ball.transform.position.z, -3f, 5.2f);
+  }
+
   [Fact]
   public void PShowsTheGaugeWhileHeld()
   {

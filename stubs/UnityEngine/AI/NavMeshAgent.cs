@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.AI.NavMeshAgent and NavMeshObstacle (not the real engine): a straight path to the destination,
-// walked once a frame; everywhere counts as on the NavMesh.
+// walked once a frame, which ends where it would leave the tops of the static colliders (the NavMesh).
 using System;
+using System.Linq;
 
 namespace UnityEngine.AI
 {
@@ -33,9 +34,22 @@ namespace UnityEngine.AI
         public bool SetDestination(Vector3 target)
         {
             if (!isActiveAndEnabled) return false;
-            _destination = new Vector3(target.x, transform.position.y, target.z);	// snapped down to the (flat) NavMesh the agent walks on
+            // Snapped down to the (flat) NavMesh the agent walks on, and ended where the straight path would leave it.
+            Vector3 pos = transform.position, to = new Vector3(target.x - pos.x, 0f, target.z - pos.z);
+            float len = to.magnitude;
+            _destination = pos + to;
+            Collider[] mesh = EngineLoop.Components<Collider>().Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null).ToArray();
+            if (OnMesh(mesh, pos))
+                for (float d = 0f; d < len; d += 0.05f)
+                    if (!OnMesh(mesh, pos + to * Mathf.Min(1f, (d + 0.05f) / len))) { _destination = pos + to * (d / len); break; }
             hasPath = true;
             return true;
+        }
+
+        // The NavMesh: over the top of a static solid collider, within 0.3 m of the agent's height.
+        static bool OnMesh(Collider[] mesh, Vector3 p)
+        {
+            return mesh.Any(c => c.bounds is Bounds b && p.x >= b.min.x && p.x <= b.max.x && p.z >= b.min.z && p.z <= b.max.z && Mathf.Abs(b.max.y - p.y) <= 0.3f);
         }
 
         public void ResetPath() { hasPath = false; velocity = Vector3.zero; }

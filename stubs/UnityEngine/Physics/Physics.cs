@@ -295,15 +295,17 @@ namespace UnityEngine
 
         // How far a body whose solid colliders sank into the top of a solid collider from above must go up to be on that top
         // (it loses its fall and slows by friction). What it can rest on:
-        // colliders outside its own hierarchy and joint group that are static or on a non-kinematic body; a static one also
-        // when the body's middle is above its top (a body placed into the floor comes up).
+        // colliders outside its own hierarchy and joint group that are static or on a non-kinematic body, the latter only while
+        // the body's middle (x, z) is over it (else it rolls off); a static one also when the body's middle is above its top (a
+        // body placed into the floor comes up). One that rose into the bottom of a static solid collider (a ceiling) goes
+        // down under it and stops rising.
         static float Rest(Rigidbody rb, int group, List<Collider> cols, Rigidbody[] owner, int[] ownerGroup, Vector3 moved, float dt)
         {
             var own = Own(rb, cols, owner, out Bounds bb);
             if (own.Count == 0) return 0f;
             Transform t = rb.transform;
             Vector3 lo = bb.min, hi = bb.max;
-            float prevBottom = lo.y - moved.y, top = float.NegativeInfinity;
+            float prevBottom = lo.y - moved.y, prevTop = hi.y - moved.y, top = float.NegativeInfinity, bottom = float.PositiveInfinity;
             for (int i = 0; i < cols.Count; i++)
             {
                 Collider s = cols[i];
@@ -311,9 +313,12 @@ namespace UnityEngine
                 Bounds sb = s.bounds;
                 Vector3 slo = sb.min, shi = sb.max;
                 if (lo.x >= shi.x || hi.x <= slo.x || lo.z >= shi.z || hi.z <= slo.z || lo.y >= shi.y || hi.y <= slo.y) continue;
+                if (owner[i] is Rigidbody && (bb.center.x < slo.x || bb.center.x > shi.x || bb.center.z < slo.z || bb.center.z > shi.z)) continue;
                 if (prevBottom >= shi.y - StepUp || owner[i] is null && bb.center.y >= shi.y) top = Mathf.Max(top, shi.y);
+                else if (owner[i] is null && prevTop <= slo.y + StepUp) bottom = Mathf.Min(bottom, slo.y);
             }
-            if (top == float.NegativeInfinity) return 0f;
+            if (top == float.NegativeInfinity && bottom == float.PositiveInfinity) return 0f;
+            if (top == float.NegativeInfinity) { rb._velocity.y = Mathf.Min(rb._velocity.y, 0f); return bottom - hi.y; }
             Vector3 v = rb._velocity, flat = Vector3.MoveTowards(new Vector3(v.x, 0f, v.z), Vector3.zero, Friction * dt);
             rb._velocity = new Vector3(flat.x, Mathf.Max(v.y, 0f), flat.z);
             rb._angularVelocity = Vector3.MoveTowards(rb._angularVelocity, Vector3.zero, SpinFriction * dt);
@@ -336,23 +341,28 @@ namespace UnityEngine
 
         // Widens push (per flat axis, the larger move wins) by what takes the body's solid colliders out of each static solid
         // collider they overlap sideways (not come down onto, Rest's case, nor less deep up or down than along x or z): along
-        // x or z, whichever is less deep, back to the side the body came from.
+        // x or z, whichever is less deep, back to the side the body came from. One that the body passed through within this
+        // step (a fast ball through a thin wall or over its top edge) sends it back along the axis it crossed.
         static void Side(Rigidbody rb, List<Collider> cols, Rigidbody[] owner, Vector3 moved, ref Vector3 push)
         {
             var own = Own(rb, cols, owner, out Bounds bb);
             if (own.Count == 0) return;
-            Vector3 lo = bb.min, hi = bb.max, from = bb.center - moved;
+            Vector3 lo = bb.min, hi = bb.max, from = bb.center - moved, plo = lo - moved, phi = hi - moved;
             for (int i = 0; i < cols.Count; i++)
             {
                 Collider s = cols[i];
                 if (s.isTrigger || owner[i] is Rigidbody || IgnoredBy(own, s)) continue;
                 Bounds sb = s.bounds;
                 Vector3 slo = sb.min, shi = sb.max;
-                if (lo.x >= shi.x || hi.x <= slo.x || lo.z >= shi.z || hi.z <= slo.z || lo.y >= shi.y || hi.y <= slo.y) continue;
-                if (lo.y - moved.y >= shi.y - StepUp || bb.center.y >= shi.y) continue;
+                bool outX = plo.x >= shi.x || phi.x <= slo.x, outZ = plo.z >= shi.z || phi.z <= slo.z;
+                bool through = (outX || outZ) && (lo.x >= shi.x || hi.x <= slo.x || lo.z >= shi.z || hi.z <= slo.z || lo.y >= shi.y)
+                    && Mathf.Min(lo.x, plo.x) < shi.x && Mathf.Max(hi.x, phi.x) > slo.x && Mathf.Min(lo.z, plo.z) < shi.z && Mathf.Max(hi.z, phi.z) > slo.z
+                    && Mathf.Min(lo.y, plo.y) < shi.y && Mathf.Max(hi.y, phi.y) > slo.y;
+                if (!through && (lo.x >= shi.x || hi.x <= slo.x || lo.z >= shi.z || hi.z <= slo.z || lo.y >= shi.y || hi.y <= slo.y)) continue;
+                if (plo.y >= shi.y - StepUp || !through && bb.center.y >= shi.y) continue;
                 float x = from.x < sb.center.x ? slo.x - hi.x : shi.x - lo.x, z = from.z < sb.center.z ? slo.z - hi.z : shi.z - lo.z;
-                if (Mathf.Min(Mathf.Abs(x), Mathf.Abs(z)) >= Mathf.Min(hi.y - slo.y, shi.y - lo.y)) continue;
-                if (Mathf.Abs(x) <= Mathf.Abs(z)) { if (Mathf.Abs(x) > Mathf.Abs(push.x)) push.x = x; }
+                if (!through && Mathf.Min(Mathf.Abs(x), Mathf.Abs(z)) >= Mathf.Min(hi.y - slo.y, shi.y - lo.y)) continue;
+                if (through && outX != outZ ? outX : Mathf.Abs(x) <= Mathf.Abs(z)) { if (Mathf.Abs(x) > Mathf.Abs(push.x)) push.x = x; }
                 else if (Mathf.Abs(z) > Mathf.Abs(push.z)) push.z = z;
             }
         }
@@ -365,7 +375,7 @@ namespace UnityEngine
 
         // Pairs of touching bounds (a body's are swept over this step's move). As Unity: a trigger pair needs a rigidbody on
         // one side, a collision pair a non-kinematic one; colliders of one body or one joint group, ignored pairs and layers and
-        // static pairs give nothing.
+        // static pairs give nothing. The Exit messages of ended pairs go before this step's Enter and Stay messages.
         static void Contacts(List<Collider> cols, Rigidbody[] owner, int[] ownerGroup)
         {
             int n = cols.Count;
@@ -395,12 +405,15 @@ namespace UnityEngine
                     if (!trigger && !(ra is { isKinematic: false }) && !(rb is { isKinematic: false }) || ignored.Contains((a, b))
                         || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
                     now[(a, b)] = new Contact { trigger = trigger, a = ra, b = rb };
-                    bool had = contacts.TryGetValue((a, b), out Contact old);
-                    if (had && old.trigger != trigger) { Send(a, ra, b, rb, old.trigger, "Exit"); had = false; }
-                    Send(a, ra, b, rb, trigger, had ? "Stay" : "Enter");
                 }
             foreach (var p in contacts)
                 if (!now.ContainsKey(p.Key)) Send(p.Key.Item1, p.Value.a, p.Key.Item2, p.Value.b, p.Value.trigger, "Exit");
+            foreach (var p in now)
+            {
+                bool had = contacts.TryGetValue(p.Key, out Contact old);
+                if (had && old.trigger != p.Value.trigger) { Send(p.Key.Item1, p.Value.a, p.Key.Item2, p.Value.b, old.trigger, "Exit"); had = false; }
+                Send(p.Key.Item1, p.Value.a, p.Key.Item2, p.Value.b, p.Value.trigger, had ? "Stay" : "Enter");
+            }
             contacts = now;
         }
 
