@@ -19,7 +19,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 		public virtual void OnEnd() {}
 
 		// First tick: OnAwake. A task that finished (Success or Failure) gets OnEnd and starts again with OnStart on the next tick.
-		internal void Tick(BehaviorTree owner)
+		internal TaskStatus Tick(BehaviorTree owner)
 		{
 			if (Owner == null) {
 				Owner = owner;
@@ -36,6 +36,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 				_running = false;
 				OnEnd();
 			}
+			return status;
 		}
 	}
 
