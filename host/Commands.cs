@@ -121,8 +121,8 @@ namespace JS5Host
 		}
 
 		/// <summary>
-		/// The screen: the UI texts shown, the arrow cursor, the name labels, and the creatures and objects with
-		/// their positions and animator states.
+		/// The screen: the UI texts shown, the arrow cursor, the name labels, and the creatures and
+		/// objects with their positions and animator states.
 		/// </summary>
 		public static string Show()
 		{
