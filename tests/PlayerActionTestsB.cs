@@ -315,10 +315,12 @@ public class PlayerActionTestsB
     Assert.True(js._Live.HitPoints < hp - 5f);
   }
 
-  // Hard throws into the north-west corner, and up over the north wall's top: the ball stays in the room.
+  // Hard throws into the north-west corner, up over the north wall's top, and straight up from inside the ceiling: the
+  // ball stays in the room.
   [Theory]
   [InlineData(-9f, 6f)]
   [InlineData(-1f, 12f)]
+  [InlineData(0f, 45f)]
   public void AHardThrowStaysInTheRoom(float dx, float dy)
   {
     NewGame(2);
@@ -335,6 +337,7 @@ public class PlayerActionTestsB
     Assert.True(ball != null);
     Assert.InRange(ball.transform.position.x, -3f, 3f);
     Assert.InRange(ball.transform.position.z, -3f, 5.2f);
+    Assert.InRange(ball.transform.position.y, -0.1f, 2.5f);
   }
 
   [Fact]

@@ -297,8 +297,8 @@ namespace UnityEngine
         // (it loses its fall and slows by friction). What it can rest on:
         // colliders outside its own hierarchy and joint group that are static or on a non-kinematic body, the latter only while
         // the body's middle (x, z) is over it (else it rolls off); a static one also when the body's middle is above its top (a
-        // body placed into the floor comes up). One that rose into the bottom of a static solid collider (a ceiling) goes
-        // down under it and stops rising.
+        // body placed into the floor comes up). One that rose into the bottom of a static solid collider (a ceiling), or began
+        // the step in its lower half less deep up than sideways, goes down under it and stops rising.
         static float Rest(Rigidbody rb, int group, List<Collider> cols, Rigidbody[] owner, int[] ownerGroup, Vector3 moved, float dt)
         {
             var own = Own(rb, cols, owner, out Bounds bb);
@@ -315,7 +315,8 @@ namespace UnityEngine
                 if (lo.x >= shi.x || hi.x <= slo.x || lo.z >= shi.z || hi.z <= slo.z || lo.y >= shi.y || hi.y <= slo.y) continue;
                 if (owner[i] is Rigidbody && (bb.center.x < slo.x || bb.center.x > shi.x || bb.center.z < slo.z || bb.center.z > shi.z)) continue;
                 if (prevBottom >= shi.y - StepUp || owner[i] is null && bb.center.y >= shi.y) top = Mathf.Max(top, shi.y);
-                else if (owner[i] is null && prevTop <= slo.y + StepUp) bottom = Mathf.Min(bottom, slo.y);
+                else if (owner[i] is null && (prevTop <= slo.y + StepUp || prevTop - slo.y < shi.y - prevBottom
+                    && prevTop - slo.y < Mathf.Min(Mathf.Min(hi.x - slo.x, shi.x - lo.x), Mathf.Min(hi.z - slo.z, shi.z - lo.z)))) bottom = Mathf.Min(bottom, slo.y);
             }
             if (top == float.NegativeInfinity && bottom == float.PositiveInfinity) return 0f;
             if (top == float.NegativeInfinity) { rb._velocity.y = Mathf.Min(rb._velocity.y, 0f); return bottom - hi.y; }
