@@ -226,7 +226,7 @@ namespace JS5Host
 			GameObject sysPanel = Ui("SysPanel", canvas, 0f, 0f, 600f, 500f);
 			js5SystemMenu sys = Add<js5SystemMenu>(sysPanel);
 			Txt("Title", sysPanel, "Config", 0f, 220f);
-			Sld("Antialias", sysPanel, 4f, true, sys.SetAntialias, 180f);
+			Sld("Antialias", sysPanel, 3f, true, sys.SetAntialias, 180f);
 			Sld("TextureQuality", sysPanel, 2f, true, sys.SetTextureQuality, 150f);
 			Sld("ShadowQuality", sysPanel, 2f, true, sys.SetShadowQuality, 120f);
 			Sld("ObjectCntMax", sysPanel, 2f, true, sys.SetObjectMaxCnt, 90f);

@@ -155,6 +155,8 @@ public class JSBOXScript : MonoBehaviour {
         _Animator.CrossFade("OpenBox2", 0.3f);
         yield return new WaitForSeconds(0.3f);
 
+        // A kick while opening threw the creature out, so there is no one left to wake.
+        if (!_AttachJS) { yield break; }
         _Mode = JSBoxMode.open;
 
         // Deletes before adding so the key keeps a single binding, whose label changes to the

@@ -121,7 +121,8 @@ public class WorldSave : MonoBehaviour
   /// <param name="dst">複合化したデータ</param>
   public static void DecryptAes(byte[] src, string iv, out byte[] dst)
   {
-    // PKCS7 ciphertext is never shorter than its plaintext, so this buffer can hold all of it.
+    // PKCS7 ciphertext is never shorter than its plaintext, so this buffer can hold all of it; it
+    // is cut to the bytes read, which drops the room the padding took.
     dst = new byte[src.Length];
 
     using (var alg = new RijndaelManaged())
@@ -137,7 +138,7 @@ public class WorldSave : MonoBehaviour
       using (var memory = new MemoryStream(src))
       using (var stream = new CryptoStream(memory, decryptor, CryptoStreamMode.Read))
       {
-        stream.ReadAtLeast(dst, dst.Length, false);
+        System.Array.Resize(ref dst, stream.ReadAtLeast(dst, dst.Length, false));
       }
     }
   }

@@ -93,8 +93,8 @@ public class js5Bone : MonoBehaviour {
 
 		// extend bone data add.
 		for(var i=0; i<_AddBones.Length; i++) {
-			// Extra bones get parent 0 from the struct default rather than -1, so GetBoneParent
-			// reports the first key as their parent unless the loop below finds the real one.
+			// Extra bones start with no parent (-1), like the others, until the loop below finds
+			// the real one.
 			var add 	 = new JSBonePart();
 			add.go 	   	 = _AddBones[i].go;
 			add.tr 	   	 = add.go.transform;
@@ -104,6 +104,7 @@ public class js5Bone : MonoBehaviour {
 			add.const_Max = add.const_Min = Vector3.zero;
 			add.rigidbody = add.go.GetComponent<Rigidbody>();
 			add.coll  	  = add.go.GetComponent(typeof(Collider)) as Collider;
+			add.parent    = -1;
 			this._JSBonePart.Add(_AddBones[i].name, add);
 		}
 

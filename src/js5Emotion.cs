@@ -131,20 +131,21 @@ public class js5Emotion : MonoBehaviour {
 	private float _tValue = 0f;
 	/// <summary>
 	/// Fades the cheek blush alpha over about a third of a second (rate 3 per second). A repeated
-	/// request for the current state returns at once, but two overlapping calls before _HohoAka
-	/// updates can run fades at the same time.
+	/// request for the current state returns at once. _HohoAka takes the request at once, so a
+	/// request during a fade is seen, and the older fade stops when the flag turns.
 	/// </summary>
 	IEnumerator cxHohoAka(bool sw) {
 		if (_HohoAka == sw) {
 			yield break;
 		}
+		_HohoAka = sw;
 
 		Color col = _HohoMesh.material.GetColor ("_Color");
 
-		if (!_HohoAka) {
+		if (sw) {
 			_root._Parts.SetActive ("hoho", true);
 			_tValue = 0f;
-			while (_tValue < 1f) {
+			while (_tValue < 1f && _HohoAka) {
 				_tValue = Mathf.Clamp01 (_tValue + Time.deltaTime * 3f);
 				col.a = Mathf.Lerp (_OffAlpha, _OnAlpha, _tValue);
 				_HohoMesh.material.SetColor ("_Color", col);
@@ -152,20 +153,17 @@ public class js5Emotion : MonoBehaviour {
 			}
 		}
 
-		// _HohoAka is still the old value here, so only one of the two branches runs.
-		if (_HohoAka) {
+		if (!sw) {
 			_tValue = 1f;
-			while (_tValue > 0f) {
+			while (_tValue > 0f && !_HohoAka) {
 				_tValue = Mathf.Clamp01 (_tValue - Time.deltaTime * 3f);
 				col.a = Mathf.Lerp (_OffAlpha, _OnAlpha, _tValue);
 				_HohoMesh.material.SetColor ("_Color", col);
 				yield return null;
 			}
 			// The part is hidden only after alpha reaches zero, so the fade-out stays visible.
-			_root._Parts.SetActive ("hoho", false);
+			if (!_HohoAka) { _root._Parts.SetActive ("hoho", false); }
 		}
-
-		_HohoAka = sw;
 	}
 
 	/// <summary>
@@ -244,9 +242,8 @@ public class js5Emotion : MonoBehaviour {
 			return;
 		}
 		_Namida = sw;
-		// The two tear modes exclude each other, so turning one on marks the other as its opposite
-		// and its next toggle is not skipped.
-		_MajiNamida = !sw;
+		// The two tear modes share one texture slot, so either change leaves the other off.
+		_MajiNamida = false;
 
 		Texture namida = null;
 		if (_Namida) {
@@ -268,7 +265,7 @@ public class js5Emotion : MonoBehaviour {
 			return;
 		}
 		_MajiNamida = sw;
-		_Namida = !sw;
+		_Namida = false;
 
 		Texture namida = null;
 		if (_MajiNamida) {

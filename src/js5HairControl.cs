@@ -16,6 +16,7 @@ public class js5HairControl : MonoBehaviour
 	[SerializeField] SpringBone[]	_FrontHairSpring;
 	[SerializeField] GameObject		_TargetGO0;
 	[SerializeField] GameObject		_TargetGO1;
+	[SerializeField] GameObject		_TargetGO2;
 	bool _IsBackHairIK = false;
 	bool _IsFrontHairIK = false;
 
@@ -87,8 +88,6 @@ public class js5HairControl : MonoBehaviour
 		_BackHairIK_L.GetIKSolver().IKPositionWeight = sw ? 1 : 0;
 		_BackHairIK_R.GetIKSolver().IKPositionWeight = sw ? 1 : 0;
 
-		// _TargetGO0 is shared with the front hair, so setting either group replaces the other's
-		// target.
 		_TargetGO0 = targetLeft;
 		_TargetGO1 = targetRight;
 		_IsBackHairIK = sw;
@@ -99,7 +98,7 @@ public class js5HairControl : MonoBehaviour
 		_FrontHairIK.fixTransforms = fixTransform;
 		_FrontHairIK.GetIKSolver().IKPositionWeight = sw ? 1 : 0;
 
-		_TargetGO0 = target;
+		_TargetGO2 = target;
 		_IsFrontHairIK = sw;
 	}
 
@@ -115,7 +114,7 @@ public class js5HairControl : MonoBehaviour
 		}
 		if(_IsFrontHairIK)
 		{
-			_FrontHairIK.GetIKSolver().IKPosition = _TargetGO0.transform.position;
+			_FrontHairIK.GetIKSolver().IKPosition = _TargetGO2.transform.position;
 		}
 	}
 

@@ -817,6 +817,7 @@ public class js5HangTargetMover : MonoBehaviour {
 				_PowerGageStart = false;
 				_PowerGage.GageEnabled = false;
 				if (MoveToTarget(_Home, Quaternion.identity, 0.7f, 0f, true, 0.0f, 0.7f, ThrowObject, ThrowAfterObject)) {
+					_InitRotation = _Home.transform.localRotation;
 					_Input.UnsetPrimaryKeyCode(KeyCode.E);
 					_Input.UnsetPrimaryKeyCode(KeyCode.Space);
 					_Input.MouseLeftLock = false;
@@ -829,6 +830,7 @@ public class js5HangTargetMover : MonoBehaviour {
 			if (_HoldObjectPositioner == null) { //何も持ってねぇよ
 				SetMovingPoint();
 				if (MoveToTarget(_World.GetCurrentObjectGO(), Quaternion.identity, 0.3f, 0f, true, 0.1f, 0.1f, PickupObject)) {
+					_InitRotation = _World.GetCurrentObjectGO().transform.localRotation;
 					_Hands.SetRightHandMoveTarget(this.gameObject);
 					_Hands.SetRightHandState(HandScript.HandState.movetarget, 0f);
 					_Hands.SetRightHandPose(HandScript.RHandPose.none);
@@ -899,6 +901,7 @@ public class js5HangTargetMover : MonoBehaviour {
 				_DekopinStep = 1;
 				SetMovingPoint();
 				if (MoveToTarget(dekopin.go, Quaternion.identity, 0.8f, 0.01f, false, 0.2f, 0.25f, DekopinJS)) {
+					_InitRotation = dekopin.init_local_rot;
 					_Hands.SetRightHandMoveTarget(this.gameObject);
 					_Hands.SetRightHandState(HandScript.HandState.movetarget, 0.0f);
 					_Hands.SetRightHandPose(HandScript.RHandPose.dekopin01);
@@ -911,6 +914,7 @@ public class js5HangTargetMover : MonoBehaviour {
 			js5Bone.JSBonePart target = _World.GetCurrentJSRoot()._Ghostbone.GetBone("head");
 			SetMovingPoint();
 			if (MoveToTarget(target.go, Quaternion.identity, 0.8f, 0.01f, false, 0.2f, 0.25f, PunchJS)) {
+				_InitRotation = target.init_local_rot;
 				_Hands.SetRightHandMoveTarget(this.gameObject);
 				_Hands.SetRightHandState(HandScript.HandState.movetarget, 0f);
 				_Hands.SetRightHandPose(HandScript.RHandPose.goo);

@@ -391,8 +391,8 @@ public class js5LiveMgr : MonoBehaviour {
 		}
 		else if (JSBEhav != JSBehavType.優良 && Random.Range(0, 10) > 6)
 		{
-			// PanconLevel is assigned directly, so the Pancon flag and morph stay unset here.
-			PanconLevel = Random.Range(1f, 80f);
+			// AddPanconLevel also sets the Pancon flag and morph, so the soiled pants show.
+			AddPanconLevel(Random.Range(1f, 80f));
 		}
 		
 		

@@ -45,13 +45,13 @@ public class js5Material : MonoBehaviour {
 			js5Parts.ModelObject mo;
 
 			// Takes the part's key from the model lookup, so linkGO must belong to the parts list
-			// or linkName comes back empty and linkSmr is left unset.
+			// or linkName comes back empty and linkSmr is left unset, with no slots recorded.
 			m.linkName = _root._Parts.GetModelObject (m.linkGO, out mo);
 
 			m.linkSmr = mo.smr;
 			// Reading materials gives per-instance copies, which is why the captured names carry
 			// the " (Instance)" suffix stripped below.
-			for (int b=0; b < m.linkSmr.materials.Length; b++) {
+			for (int b=0; m.linkSmr != null && b < m.linkSmr.materials.Length; b++) {
 				MaterialData md = new MaterialData ();
 
 				md.active = true;

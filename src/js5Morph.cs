@@ -50,10 +50,10 @@ public class js5Morph : MonoBehaviour {
 	public void SetMorphTarget(string objectName, string morphName, float targetValue, float targetSec = 0f, Action<string> callback = null) {
 
 		DeleteTarget( objectName, morphName );		//更新な目標削除
-		// The "*bone*" entry is added blank, with no object name, so Update can never find a part
-		// for it and it stays in the list.
+		// No part holds a "*bone*" morph, so that request ends at once: nothing is listed and
+		// its callback fires.
 		if (objectName == "*bone*") {
-			_MorphTarget.Add (new MorphTarget ());
+			if( null != callback ) { callback(morphName); }
 
 		} else {
 			js5Parts.ModelObject mo;
@@ -63,14 +63,15 @@ public class js5Morph : MonoBehaviour {
 
 				mt.objectName = objectName;
 				mt.morphName = morphName;
-				// If no blend shape matches, morphIdx stays 0 and the first shape is driven
-				// instead.
+				// A morph name the mesh does not have is not listed.
+				mt.morphIdx = -1;
 				for (int a = 0; a < mo.morphs.Length; a++) {
 					if (mo.morphs [a] == morphName) {
 						mt.morphIdx = a;
 						break;
 					}
 				}
+				if (mt.morphIdx < 0) { return; }
 
 				mt.start = mt.current = mo.smr.GetBlendShapeWeight (mt.morphIdx);
 				mt.target = Mathf.Clamp (targetValue, 0.0f, 100.0f);

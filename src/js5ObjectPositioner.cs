@@ -72,9 +72,10 @@ public class js5ObjectPositioner : MonoBehaviour {
 	}
 
 	public void DelTargetAim() {
-		// The clamp keeps extra releases from driving the count below zero.
+		// The clamp keeps extra releases from driving the count below zero. A held object stays
+		// as AttachObject set it, since attaching dropped every claim.
 		_TargetAim = Mathf.Clamp( --_TargetAim, 0, 100 );
-		if( 0 == _TargetAim ) {
+		if( 0 == _TargetAim && ! _IsAttached ) {
 			IsKinematic = false;
 		}
 	}

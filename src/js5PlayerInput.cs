@@ -37,8 +37,10 @@ public class js5PlayerInput : MonoBehaviour {
 		// キー入力のうち使用回数の合計を取ります(登録キー全部)
 		for (int i = 0; i < _KeyMapList.Count; ++i) {
 			string kn = _KeyMapList[i].ToString();
-			// Every key in _KeyMapList must still be in _KeyMap; a key deleted since the last
-			// rebuild would throw here.
+			// A key deleted since the last rebuild is still in _KeyMapList and is skipped.
+			if (!_KeyMap.ContainsKey(_KeyMapList[i])) {
+				continue;
+			}
 			int cnt = _KeyMap[_KeyMapList[i]].useCount;
 
 			if (cnt > 0) {
@@ -320,6 +322,10 @@ public class js5PlayerInput : MonoBehaviour {
 		// キーボードのキー入力操作
 		for (int i = 0; i < _KeyMapList.Count; ++i) {
 			KeyCode k = _KeyMapList[i];
+			// A key deleted by a handler earlier in this loop is still in the snapshot.
+			if (!_KeyMap.ContainsKey(k)) {
+				continue;
+			}
 
 			// プライマリキーが登録してあれば、プライマリキー以外は、完全に無視する
 			if (_PrimaryKeyCode.Count > 0 && !_PrimaryKeyCode.Contains(k)) {
@@ -332,17 +338,17 @@ public class js5PlayerInput : MonoBehaviour {
 			// プレスキー
 			if (_KeyMap[k].KeyAction != null) {
 				if (Input.GetKeyDown(k)) {
-					// A copy is taken before the action runs because the action may change
-					// _KeyMap.
-					JSKeyMap j = _KeyMap[k];
+					// The action may change _KeyMap, so the entry is read again after it runs
+					// and the count goes to the key's current mapping, if it still has one.
+					JSKeyMap j;
 					_KeyMap[k].KeyAction(KeyType.down, k, this);
-					j.useCount++;
-					// Writes back over the current entry; if the action removed the key this
-					// re-adds it with the old action.
-					_KeyMap[k] = j;
+					if (_KeyMap.TryGetValue(k, out j)) {
+						j.useCount++;
+						_KeyMap[k] = j;
+					}
 				}
 				// リリースキー
-				if (Input.GetKeyUp(k)) {
+				if (Input.GetKeyUp(k) && _KeyMap.ContainsKey(k)) {
 					_KeyMap[k].KeyAction(KeyType.up, k, this);
 				}
 			}

@@ -143,13 +143,13 @@ public class js5Sound : MonoBehaviour
     public void PauseEffect()
     {
         _EffectSource_0.Pause();
-        _PauseEffect = false;
+        _PauseEffect = true;
     }
 
     public void ResumeEffect()
     {
         _EffectSource_0.UnPause();
-        _PauseEffect = true;
+        _PauseEffect = false;
     }
 
     public void CanvelEffect()
@@ -308,9 +308,9 @@ public class js5Sound : MonoBehaviour
         _PlayVoice = czPlayVoice( (int)idx, vol, delay);
         StartCoroutine( _PlayVoice );
 
-        if( (int)idx < 0) { return 0.1f; }
-        // Returns the clip length so callers can time their next step; a negative index returns
-        // 0.1 without playing anything.
+        if( (int)idx < 0 || (int)idx >= _VoiceClips.Count) { return 0.1f; }
+        // Returns the clip length so callers can time their next step; an index with no clip
+        // returns 0.1 without playing anything.
         return _VoiceClips[(int)idx].clip.length;
     }
 
@@ -377,8 +377,10 @@ public class js5Sound : MonoBehaviour
                     yield return StartCoroutine( czPlayVoice( (int)idxs[i], vols[i], delay[i] ));
                 }
                 // Waits for the clip length on top of the coroutine's own delay, so lines never
-                // overlap.
-                yield return new WaitForSeconds( _VoiceClips[(int)idxs[i]].clip.length );
+                // overlap; an index with no clip adds no wait.
+                if( (int)idxs[i] >= 0 && (int)idxs[i] < _VoiceClips.Count ) {
+                    yield return new WaitForSeconds( _VoiceClips[(int)idxs[i]].clip.length );
+                }
             }
             yield return null;
             loop--;
@@ -464,9 +466,10 @@ public class js5Sound : MonoBehaviour
 
     IEnumerator czPlayEnv( int idx, float vol, bool loop = true )
     {
-        // One frame passes before the source is added, so two PlayEnv calls in the same frame can
-        // both pass the duplicate check.
+        // One frame passes before the source is added, so two PlayEnv calls in the same frame both
+        // pass the duplicate check; it is made again here, and the later one stops.
         yield return null;
+        if( _ActiveEnvClips.Exists( c => c.clip == _EnvClips[idx].clip ) ) { yield break; }
 
         ClipListInfo _info = _EnvClips[idx];
         _info.audio = this.gameObject.AddComponent<AudioSource>();
@@ -485,6 +488,8 @@ public class js5Sound : MonoBehaviour
     //--------------
     public void StopVoice()
     {
+        // A loop's voice still waiting on its delay runs on its own, so it is told to stop too.
+        _VoiceStop = true;
         _VoiceSource.Stop();
         if( _PlayVoice != null) {
             StopCoroutine(_PlayVoice);
@@ -505,10 +510,11 @@ public class js5Sound : MonoBehaviour
 
     public void StopEnv()
     {
-        // Walks backwards so RemoveAt does not shift unvisited entries; the added AudioSource
-        // components stay on the object.
+        // Walks backwards so RemoveAt does not shift unvisited entries; the AudioSource that
+        // PlayEnv added goes with its entry.
         for( int i = _ActiveEnvClips.Count - 1; i >= 0; i-- ) {
             _ActiveEnvClips[i].audio.Stop();
+            Destroy( _ActiveEnvClips[i].audio );
             _ActiveEnvClips.RemoveAt(i);
         }
     }

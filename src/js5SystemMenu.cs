@@ -48,9 +48,8 @@ public class js5SystemMenu : MonoBehaviour
 
     public void SetAntialias(Slider slider)
     {
-        // The slider step maps to the antialias sample count 0, 2, 4 or 8; GetParams divides by 2
-        // for the reverse.
-        this.Antialias = (int)slider.value * 2;
+        // The slider step maps to the antialias sample count 0, 2, 4 or 8; GetParams maps it back.
+        this.Antialias = (int)slider.value == 3 ? 8 : (int)slider.value * 2;
         _world.GR_AntiAliasLevel = this.Antialias;
     }
 
@@ -151,7 +150,7 @@ public class js5SystemMenu : MonoBehaviour
     /// </summary>
     private void GetParams()
     {
-        GetSlider("Antialias").value = QualitySettings.antiAliasing / 2f;
+        GetSlider("Antialias").value = QualitySettings.antiAliasing == 8 ? 3f : QualitySettings.antiAliasing / 2f;
         GetSlider("TextureQuality").value = 2 - (QualitySettings.masterTextureLimit);
         float val = 0f;
         if( QualitySettings.shadowResolution == ShadowResolution.Low ) { val = 0f; }

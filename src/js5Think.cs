@@ -570,15 +570,14 @@ public class js5Think : MonoBehaviour
 	}
 
 	/// <summary>
-	/// dist is not normalized, so the dot product scales with distance. The angle is passed in
-	/// degrees to Mathf.Cos, which expects radians. Keep this in mind before reusing the test
-	/// elsewhere.
+	/// True when otherPos lies within the cone of the given angle, in degrees, round the forward
+	/// direction of checkObj, at any distance.
 	/// </summary>
 	private bool IsInfront(Transform checkObj, Vector3 otherPos, float angle)
 	{
 		Vector3 dist = otherPos - checkObj.position;
-		float dot = Vector3.Dot(checkObj.forward, dist);
-		if ( dot>=Mathf.Cos(angle/2f) ) {
+		float dot = Vector3.Dot(checkObj.forward, dist.normalized);
+		if ( dot>=Mathf.Cos(angle/2f*Mathf.Deg2Rad) ) {
 			return true;
 		}
 		return false;
@@ -745,7 +744,7 @@ public class js5Think : MonoBehaviour
 						}
 					}
 				}
-				_NextSlowAPI[0] = Time.time + 1f + _root._Live.PersonalityValue;
+				if ( _NextSlowAPI[0]<Time.time ) { _NextSlowAPI[0] = Time.time + 1f + _root._Live.PersonalityValue; }
 				break;
 			case 4:	//コリジョンJS消去チェック
 				for ( int i=_ColOtomodachi.Count-1; i>=0; i-- ) {
@@ -757,7 +756,7 @@ public class js5Think : MonoBehaviour
 						}
 					}
 				}
-				_NextSlowAPI[1] = Time.time + 1f + _root._Live.PersonalityValue;
+				if ( _NextSlowAPI[1]<Time.time ) { _NextSlowAPI[1] = Time.time + 1f + _root._Live.PersonalityValue; }
 				break;
 			case 5:	//おもちゃ消失チェック
 				for ( int i=_Toys.Count-1; i>=0; i-- ) {
@@ -2597,9 +2596,8 @@ public class js5Think : MonoBehaviour
 			float _UpdateTargetTime = 0f;
 			while ( !_root._AIC.IsArrived() ) {
 				yield return new WaitForSeconds(0.1f);
-				// deltaTime after a 0.1 s wait measures only one frame, so the 1 s re-target fires
-				// after far more than 1 s of waiting.
-				_UpdateTargetTime = _UpdateTargetTime + Time.deltaTime;	//クレ先を更新し直して終わり時間をリセット
+				// Each pass waits 0.1 s, so the re-target comes after about 1 s of waiting.
+				_UpdateTargetTime = _UpdateTargetTime + 0.1f;	//クレ先を更新し直して終わり時間をリセット
 				if ( _UpdateTargetTime>1f ) {
 					if ( _LockTargetObject==null ) { _root.AbotOfCo(); yield break; }
 					_root._HLC.SetTarget(_LockTargetObject);
@@ -2638,7 +2636,7 @@ public class js5Think : MonoBehaviour
 			float _UpdateTargetTime = 0f;
 			while ( !_root._AIC.IsArrived() ) {
 				yield return new WaitForSeconds(0.1f);
-				_UpdateTargetTime = _UpdateTargetTime + Time.deltaTime;	//クレ先を更新し直して終わり時間をリセット
+				_UpdateTargetTime = _UpdateTargetTime + 0.1f;	//クレ先を更新し直して終わり時間をリセット
 				if ( _UpdateTargetTime>1f ) {
 					if ( _LockTargetObject==null ) { _root.AbotOfCo(); yield break; }
 					_root._HLC.SetTarget(_LockTargetObject);
@@ -2682,7 +2680,6 @@ public class js5Think : MonoBehaviour
 	public void PlayingToyRollback()
 	{
 		_CatchToy = false;
-		_ReleaseType = ToyReleaseType.none;
 		_PlayToyMode = PlayToyMode.none;
 		_KeepTarget = null;
 		if ( _ThrowToy!=null ){
@@ -2698,6 +2695,7 @@ public class js5Think : MonoBehaviour
 		if ( _ReleaseType==ToyReleaseType.solo ){
 			ClearLockTarget();
 		}
+		_ReleaseType = ToyReleaseType.none;
 		_root._Anim.MakeTransition(new string[]{"rig|Moving"},new int[]{0});
 		_root._Anim.SetLayerWeight(2, 1f);
 		_root._Anim.SetInt("UdeType",0);

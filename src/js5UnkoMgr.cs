@@ -111,6 +111,7 @@ public class js5UnkoMgr : MonoBehaviour
 
 
         yield return new WaitForSeconds(.5f + _root._Live.PersonalityValue);
+        _PosingDone = false;
         _root._Anim.MakeTransition(@"rig|UnkoPose", 0, null);
         while (!_PosingDone)
             yield return null;
@@ -122,6 +123,7 @@ public class js5UnkoMgr : MonoBehaviour
         _root._Anim.MakeTransition(@"rig|UnkoPP", 0, null);
         js5SndMap.EffectMap[] map0 = { js5SndMap.EffectMap.SE06_onara_046, js5SndMap.EffectMap.SE07_onara_005L, js5SndMap.EffectMap.SE08_onara_023L, js5SndMap.EffectMap.SE09_onara_034L };
         float onaraLen = _root._Sound.PlayEffectRandom(1, map0, new float[] { 0.05f, 0.05f, 0.05f, 0.05f }, 0f);
+        _IsExecFireUnkoCoroutine = true;
         yield return StartCoroutine(cxFireUnko(onaraLen));
 
         _IsExecFireUnkoCoroutine = true;

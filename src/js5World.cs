@@ -414,7 +414,9 @@ public class js5World : MonoBehaviour
             {
                 file = File.Open(_SystemFilePath, FileMode.Open);
                 bf = new BinaryFormatter();
-                string json = DecryptLoad(file, bf);
+                string json;
+                // A corrupt file reads as an empty header, so it takes the invalid path below.
+                try { json = DecryptLoad(file, bf); } catch (System.Exception) { json = "{}"; }
 
                 SystemHeader header = new SystemHeader();
                 JsonUtility.FromJsonOverwrite(json, header);
@@ -425,7 +427,7 @@ public class js5World : MonoBehaviour
                     //問題ないバージョン。
 
                     //ゲーム関連のデータを読み込み
-                    json = DecryptLoad(file, bf);
+                    try { json = DecryptLoad(file, bf); } catch (System.Exception) { json = "{}"; invalid = true; }
                     // FromJsonOverwrite only sets the fields present in the JSON. Fields added to
                     // GameResults later keep their current values instead of being zeroed.
                     JsonUtility.FromJsonOverwrite(json, _GameResults);
@@ -648,17 +650,22 @@ public class js5World : MonoBehaviour
                 file = File.Open(_SaveFilePath,FileMode.Open);
                 bf = new BinaryFormatter();
                 saveHeader = new SaveDataHeader();
-                string json = DecryptLoad(file, bf);
+                string json;
+                // A corrupt file reads as an empty header and stops the load as another version does.
+                try { json = DecryptLoad(file, bf); } catch (System.Exception) { json = "{}"; }
                 JsonUtility.FromJsonOverwrite(json, saveHeader);
 
                 // Only the save version is compared here. When it differs, the file is closed and
-                // loading stops without changing the world.
+                // loading stops without changing the world, back on the title's buttons.
                 if (saveHeader.saveVer != _SaveVersion)
                 {
                     //エラー
                     WorldPause = false;
                     file.Close();
                     _NowLoading = false;
+                    _TitleSelect = TitleSelect.none;
+                    _TitleCtrl.NowLoading(false);
+                    _TitleCtrl.PrintButtons(true);
                 }
                 else
                 {
@@ -698,7 +705,7 @@ public class js5World : MonoBehaviour
                         //活動を一時停止
                         root.RootPause = true;
                         //データを入力して
-                        json = DecryptLoad(file, bf);
+                        try { json = DecryptLoad(file, bf); } catch (System.Exception) { json = "{}"; }
                         // Records are read in file order, so the n-th JS created receives the n-th
                         // saved record.
                         JsonUtility.FromJsonOverwrite(json, root._Live);
@@ -716,8 +723,8 @@ public class js5World : MonoBehaviour
                 }
                 break;
             case 3:
-                // This waits, on later ticks, until the active list holds no more JS than were
-                // loaded before unpausing them.
+                // This waits, on later ticks, until the active list holds every loaded JS (each
+                // registers 0.1 s after it starts) before unpausing them.
                 if (_LoadJSNo > _ActiveJS.Count) break;
                 for (int j = _ActiveJS.Count - 1; j >= 0; j--)
                 {
@@ -2421,7 +2428,8 @@ public class js5World : MonoBehaviour
     public static void DecryptAes(byte[] src, string iv, out byte[] dst)
     {
         // The output buffer is sized to the ciphertext length, which is always at least the
-        // plaintext length once PKCS7 padding is added. It is read until the stream ends.
+        // plaintext length once PKCS7 padding is added. It is read until the stream ends and cut to
+        // the bytes read.
         dst = new byte[src.Length];
 
         using (RijndaelManaged rijndael = new RijndaelManaged())
@@ -2440,7 +2448,7 @@ public class js5World : MonoBehaviour
                 {
                     using (CryptoStream csDecrypt = new CryptoStream(csEncrypt, decryptor, CryptoStreamMode.Read))
                     {
-                        csDecrypt.ReadAtLeast(dst, dst.Length, false);
+                        System.Array.Resize(ref dst, csDecrypt.ReadAtLeast(dst, dst.Length, false));
                     }
                 }
             }

@@ -105,6 +105,22 @@ public class LifeTestsA
     Assert.Contains(voices, v => heard.Contains("JS(Clone): " + v + " "));
   }
 
+  // A voice the object has no clip for plays nothing, and a loop goes on to its next voice.
+  [Fact]
+  public void AVoiceWithNoClipIsSkippedAndTheLoopGoesOn()
+  {
+    NewGame(1);
+    js5Sound radio = new GameObject("Radio").AddComponent<js5Sound>();
+    radio.AddVoiceClip("C01", AudioClip.Create("C01_ちゃっr", 4410, 1, 44100, false));
+    EngineLoop.Step();
+    Assert.Equal(0.1f, radio.PlayVoice(js5SndMap.VoiceMap.C02_茶q));
+    string heard = Heard(() => {
+      radio.PlayVoiceLoopMust(1, new[] { js5SndMap.VoiceMap.C02_茶q, js5SndMap.VoiceMap.C01_ちゃっr }, null, new float[2]);
+      EngineLoop.Run(1f);
+    });
+    Assert.Contains("Radio: C01_ちゃっr", heard);
+  }
+
   static void Near(float expected, float actual, float tolerance = 0.002f)
   {
     Assert.InRange(actual, expected - tolerance, expected + tolerance);
@@ -284,6 +300,15 @@ public class LifeTestsA
     Assert.Equal(0, good._Live.Pants);
     Assert.True(RunUntil(() => good.IsRunningCoID() < 0, 20f));
     Assert.Equal(1, good._Live.Pants);
+
+    // The next time it waits in the pose again (0.9 s) before it lets go.
+    Quiet(good, 0f, 1f);
+    good._Live.UnkoTankValue = 150f;
+    Assert.True(RunUntil(() => good._Anim.GetCurrentStateName() == "rig|UnkoPose", 20f));
+    float posed = Time.time;
+    Assert.True(RunUntil(() => good._Anim.GetCurrentStateName() == "rig|UnkoPP", 5f));
+    Assert.True(Time.time - posed > 1.8f, "posed only " + (Time.time - posed) + " s");
+    Assert.True(RunUntil(() => good.IsRunningCoID() < 0, 20f));
 
     GameObject[] unko = GameObject.FindGameObjectsWithTag("UNKO");
     Assert.True(unko.Count(u => Vector3.Distance(u.transform.position, good.transform.position) < 1f) >= 5);

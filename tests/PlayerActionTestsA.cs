@@ -223,6 +223,32 @@ public class PlayerActionTestsA
     Assert.Equal("I U Y ", hits);
   }
 
+  // A handler that drops its own key leaves it dropped; one that drops a later key of the same
+  // frame's loop does not stop the keys after it.
+  [Fact]
+  public void AKeyDroppedByAHandlerStaysDroppedAndTheOtherKeysStillRun()
+  {
+    Scene.Build();
+    js5PlayerInput input = KeyInput;
+    string hits = "";
+    UnityEngine.Events.UnityAction<js5PlayerInput.KeyType, KeyCode, js5PlayerInput> once = null, note =
+      (type, key, i) => { if (type == js5PlayerInput.KeyType.down) hits += key + " "; };
+    once = (type, key, i) => { if (type == js5PlayerInput.KeyType.down) { i.DelKeyDownMap(key, once); i.DelKeyDownMap(KeyCode.J, note); } };
+    Assert.True(input.AddKeyDownMap(KeyCode.U, once));
+    Assert.True(input.AddKeyDownMap(KeyCode.J, note));
+    Assert.True(input.AddKeyDownMap(KeyCode.L, note));
+    EngineLoop.Step();
+
+    Input.SetKey(KeyCode.U, true);
+    Input.SetKey(KeyCode.L, true);
+    EngineLoop.Step();
+    Input.SetKey(KeyCode.U, false);
+    Input.SetKey(KeyCode.L, false);
+    EngineLoop.Step();
+    Assert.Equal("L ", hits);
+    Assert.True(input.AddKeyDownMap(KeyCode.U, note));   // free again
+  }
+
   [Fact]
   public void TheMoverRunsOneMoveAtATime()
   {

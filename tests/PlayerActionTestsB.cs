@@ -110,6 +110,8 @@ public class PlayerActionTestsB
     Run("wait 0.3");
     Assert.True(dress.GetBlendShapeWeight(skirt) < 1f);
     Assert.False(live.HohoAka);
+    Run("wait 0.5");                // T came again before the blush had faded in: it fades out
+    Assert.False(Part(js, "hoho").activeSelf);
   }
 
   [Fact]
@@ -208,10 +210,14 @@ public class PlayerActionTestsB
   public void HoldingHAbout4sTwistsTheNeck()
   {
     js5Root js = Lifted();
+    js._Emotion.Namida(true);       // tears that have dried
+    js._Emotion.Namida(false);
     Run("hold H");
     Run("wait 5");
     Run("release H");
     Assert.Equal(js5LiveMgr.LiveStat.dead, js._Live.LiveStatValue);
+    Material face = Part(js, "body").GetComponent<SkinnedMeshRenderer>().materials.First(m => m.name.StartsWith("tex_face2"));
+    Assert.Equal("majinamida", face.GetTexture("_BlendTex01").name);
     Assert.False(js._Ghost.AutoRecover);
     CharacterJoint neck = js._Ghostbone.GetBone("head").go.GetComponent<CharacterJoint>();
     Assert.Equal(-40f, neck.lowTwistLimit.limit);
@@ -297,8 +303,12 @@ public class PlayerActionTestsB
     js5Root js = JS;
     WalkUpTo(ball, () => World.GetCurrentObjectGO() == ball && World.GetCurrentJSGo() == null);
     GageScript gage = GameObject.Find("Player").GetComponent<GageScript>();
+    js5ObjectPositioner held = ball.GetComponent<js5ObjectPositioner>();
+    Assert.True(held.AddTargetAim(js.transform.position));   // the JS goes for it too
     Run("press E");
     Run("wait 1");
+    held.DelTargetAim();                                      // and gives up once it is taken
+    Assert.True(ball.GetComponent<Rigidbody>().isKinematic);
     Assert.True(ball.GetComponent<js5ObjectPositioner>().PlayerKeeping);
     Assert.True(gage.GageEnabled);
 

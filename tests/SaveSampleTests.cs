@@ -26,6 +26,7 @@ public class SaveSampleTests
     byte[] plain;
     WorldSave.DecryptAes(data, Encoding.UTF8.GetString(iv), out plain);
     SaveData save = new ObjectPacker().Unpack<SaveData>(plain);
+    Assert.Equal(new ObjectPacker().Pack(save), plain);    // no padding left over
     Assert.Equal(1, save.Id);
     Assert.Equal("Volvox", save.Name);
     Assert.Equal(new[] { 0.1f, 0.2f }, save.Param);

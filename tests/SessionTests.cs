@@ -88,6 +88,9 @@ public class SessionTests
         string iv;
         byte[] data;
         js5World.EncryptAes(Encoding.UTF8.GetBytes(json), out iv, out data);
+        byte[] back;
+        js5World.DecryptAes(data, iv, out back);
+        Assert.Equal(json, Encoding.UTF8.GetString(back));
         bf.Serialize(file, Encoding.UTF8.GetBytes(iv));
         bf.Serialize(file, data);
       }
@@ -97,6 +100,28 @@ public class SessionTests
     Commands.Run("wait 2");
     Assert.Empty(Creatures());
     Assert.Empty(GameObject.FindGameObjectsWithTag("TOY"));
+    Assert.Contains("[text] Start: Start", Commands.Show());   // back on the title's buttons
+  }
+
+  [Fact]
+  public void CorruptSystemAndSaveFilesStartAfresh()
+  {
+    Directory.CreateDirectory("SaveData");
+    byte[] noise = new byte[400];
+    new System.Random(7).NextBytes(noise);
+    File.WriteAllBytes("SaveData/im_sys.js5", noise);
+    File.WriteAllBytes("SaveData/im_save.js5", noise);
+    Scene.Build();
+    Commands.Run("wait 0.1");
+    Assert.Equal(1f, World.GR_VoiceVol);        // the defaults
+    Commands.Run("click Continue");
+    Commands.Run("wait 2");
+    Assert.Empty(Creatures());
+    Assert.Contains("[text] Start: Start", Commands.Show());
+    Commands.Run("click Exit");
+    Commands.Run("wait 0.1");
+    Assert.True(EngineLoop.HasQuit);
+    Assert.NotEqual(noise.Length, new FileInfo("SaveData/im_sys.js5").Length);   // written anew
   }
 
   [Fact]
@@ -141,6 +166,9 @@ public class SessionTests
     Commands.Run("press F3");
     Commands.Run("slide VolumeSE 0.4");
     Commands.Run("slide ShadowQuality 1");
+    Commands.Run("slide Antialias 3");
+    Assert.Equal(8, QualitySettings.antiAliasing);
+    Assert.Equal(8, World.GR_AntiAliasLevel);
     Assert.Equal(0.4f, World.GR_SEVol);
     Assert.All(Creatures(), r => Assert.Equal(0.4f, r._Sound.EffectVolume));
     Assert.Equal(ShadowResolution.Medium, QualitySettings.shadowResolution);
