@@ -231,8 +231,10 @@ public class PlayerActionTestsA
     Scene.Build();
     js5PlayerInput input = KeyInput;
     string hits = "";
-    UnityEngine.Events.UnityAction<js5PlayerInput.KeyType, KeyCode, js5PlayerInput> once = null, note =
+    UnityEngine.Events.UnityAction<js5PlayerInput.KeyType, KeyCode, js5PlayerInput> note =
       (type, key, i) => { if (type == js5PlayerInput.KeyType.down) hits += key + " "; };
+    // Drops its own key and J, which comes after it in the same frame's loop.
+    UnityEngine.Events.UnityAction<js5PlayerInput.KeyType, KeyCode, js5PlayerInput> once = null;
     once = (type, key, i) => { if (type == js5PlayerInput.KeyType.down) { i.DelKeyDownMap(key, once); i.DelKeyDownMap(KeyCode.J, note); } };
     Assert.True(input.AddKeyDownMap(KeyCode.U, once));
     Assert.True(input.AddKeyDownMap(KeyCode.J, note));
