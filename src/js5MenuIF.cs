@@ -4,7 +4,7 @@ using UnityEngine.UI;
 public class js5MenuIF : MonoBehaviour {
 	
 	/// <summary>
-	/// Declared but never assigned in the code shown.
+	/// Declared but never assigned.
 	/// </summary>
 	private	Camera	_JissouCamera;
 
