@@ -2444,9 +2444,9 @@ public class js5World : MonoBehaviour
 
             using (ICryptoTransform decryptor = rijndael.CreateDecryptor(key, vec))
             {
-                using (MemoryStream csEncrypt = new MemoryStream(src))
+                using (MemoryStream msDecrypt = new MemoryStream(src))
                 {
-                    using (CryptoStream csDecrypt = new CryptoStream(csEncrypt, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                     {
                         System.Array.Resize(ref dst, csDecrypt.ReadAtLeast(dst, dst.Length, false));
                     }
