@@ -120,14 +120,14 @@ public class js5Think : MonoBehaviour
 		
 		// About 70% of picks go forward: the random offset is flipped so it points along the
 		// facing direction. Otherwise it is flipped to point backward.
-		int forwardDeg = -1;
-		if ( UnityEngine.Random.Range(0, 10)<7 ) { forwardDeg = 1; }
+		int forwardSign = -1;
+		if ( UnityEngine.Random.Range(0, 10)<7 ) { forwardSign = 1; }
 		
 		Vector2 fwd = new Vector2(_root._transform.forward.x, _root._transform.forward.z);
-		if ( forwardDeg==1 && Vector2.Dot(fwd.normalized, offset.normalized)<0f )  {
+		if ( forwardSign==1 && Vector2.Dot(fwd.normalized, offset.normalized)<0f )  {
 			offset = -offset;
 		}
-		if ( forwardDeg==-1 && Vector2.Dot(fwd.normalized, offset.normalized)>0f ) {
+		if ( forwardSign==-1 && Vector2.Dot(fwd.normalized, offset.normalized)>0f ) {
 			offset = -offset;
 		}
 		
@@ -393,12 +393,12 @@ public class js5Think : MonoBehaviour
 		if ( _root._AIC.IsArrived() ) {
 			// Arrival picks a pose with chance 7 in 17, since indices 0 to 6 of 0 to 16 select a
 			// pose. A previous failed move request skips posing and retries the walk.
-			int registA = UnityEngine.Random.Range(0, _RandomPose.Length+10);
-			if ( registA<_RandomPose.Length && !_MoveTargetWait ){
+			int poseIdx = UnityEngine.Random.Range(0, _RandomPose.Length+10);
+			if ( poseIdx<_RandomPose.Length && !_MoveTargetWait ){
 				_root._AIC.AgentStop();
 				Mode = ThinkMode.Posing;
 				_root._HLC.SetTarget(null);					//へちまごの頭向けは強制リセット
-				_root.StartCo(cxRandomPosing(registA), RandomPosingRollback);
+				_root.StartCo(cxRandomPosing(poseIdx), RandomPosingRollback);
 				return;
 			}
 			
