@@ -441,13 +441,13 @@ public class js5Sound : MonoBehaviour
     {
         int r = UnityEngine.Random.Range( 0, idxs.Length );
         // vols must not be null here, unlike the voice random variant.
-        return PlayEffect( layer, (js5SndMap.EffectMap)idxs[r], vols[r], delay );
+        return PlayEffect( layer, idxs[r], vols[r], delay );
     }
 
     public float GetEffectClipLength( int idx )
     {
         if(idx >= _EffectClips.Count) { return 0f; }
-        return _EffectClips[(int)idx].clip.length;
+        return _EffectClips[idx].clip.length;
     }
 
     public void PlayEnv( int idx, float vol = 1f, bool loop = true )
