@@ -412,8 +412,8 @@ public class js5Sound : MonoBehaviour
         yield return new WaitForSeconds( delay );
 
         if( idx < 0 ) { yield break; }
-        // _EffectStop is only ever set false in the code shown, so this branch takes effect only
-        // if something else sets it.
+        // _EffectStop is only ever set false, so this branch takes effect only if something sets
+        // it true.
         if(_EffectStop) { _EffectStop = false; yield break; }
 
         if(vol == 0f) {
