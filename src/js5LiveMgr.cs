@@ -1337,12 +1337,12 @@ public class js5LiveMgr : MonoBehaviour {
 	
 		if (_NextMabataki < Time.time && !_Working)
 		{
-			if (_MabSide == 0) return;
+			if (_MabSide == MabNone) return;
 
 			// _MabSide is a bit mask: bit 1 is the left eye and bit 2 the right, so MabBorth (3)
 			// drives both eyes.
-			if ((_MabSide & 1) == 1) _root._Morph.SetMorphTarget("body", "eye_Close.L", Mathf.Clamp(_TargetValue, 0, _MabatakiMax), 0.2f, cb_MabatakiEnd);
-			if ((_MabSide & 2) == 2) _root._Morph.SetMorphTarget("body", "eye_Close.R", Mathf.Clamp(_TargetValue, 0, _MabatakiMax), 0.2f, cb_MabatakiEnd);
+			if ((_MabSide & MabLeft) == MabLeft) _root._Morph.SetMorphTarget("body", "eye_Close.L", Mathf.Clamp(_TargetValue, 0, _MabatakiMax), 0.2f, cb_MabatakiEnd);
+			if ((_MabSide & MabRight) == MabRight) _root._Morph.SetMorphTarget("body", "eye_Close.R", Mathf.Clamp(_TargetValue, 0, _MabatakiMax), 0.2f, cb_MabatakiEnd);
 
 			// The target swaps between 100 (closed) and 0 (open), so each blink is a close call
 			// followed by an open call.
