@@ -125,7 +125,7 @@ public class js5HangTargetMover : MonoBehaviour {
 		} else {
 			_TargetJSRigidBody = _TargetGO.AddComponent<Rigidbody>();
 			_TargetJSRigidBody.isKinematic = true;
-			_Joint = _TargetGO.AddComponent<CharacterJoint>() as CharacterJoint;
+			_Joint = _TargetGO.AddComponent<CharacterJoint>();
 			_Joint.connectedBody = _TargetRoot._Ghostbone.GetBoneParent(_parts[_partNo]).rigidbody;
 			_Joint.axis = Vector3.right;
 			_Joint.swingAxis = Vector3.forward;
