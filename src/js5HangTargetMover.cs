@@ -1423,18 +1423,18 @@ public class js5HangTargetMover : MonoBehaviour {
 				
 			case 1:
 				//むしょぶしょってなる
-				float moa = root._Sound.PlayVoiceRandom(new js5SndMap.VoiceMap[]{js5SndMap.VoiceMap.TE06_てーq, js5SndMap.VoiceMap.TCA09_手u茶q}, new float[]{0.5f, 0.5f}, 0f, false);
+				float voiceLength = root._Sound.PlayVoiceRandom(new js5SndMap.VoiceMap[]{js5SndMap.VoiceMap.TE06_てーq, js5SndMap.VoiceMap.TCA09_手u茶q}, new float[]{0.5f, 0.5f}, 0f, false);
 				if (type == HairType.Front) {
-					root._BC.RotateBoneLocal("head", new Vector3(-40, 0, 0), 0.25f + moa, "neck", null);
+					root._BC.RotateBoneLocal("head", new Vector3(-40, 0, 0), 0.25f + voiceLength, "neck", null);
 				} else {
-					root._BC.RotateBoneLocal("head", new Vector3(10, 0, 0), 0.5f + moa, "neck", null);
+					root._BC.RotateBoneLocal("head", new Vector3(10, 0, 0), 0.5f + voiceLength, "neck", null);
 				}
 				root._Face.SetFaceType(js5Face.JsFacePreset.オドロキ);
 				// PlayVoiceRandom's return value is used as a duration here. Step 2 starts only
 				// after it, and the head turn is lengthened by the same amount.
-				nextDoStep = Time.time + moa;
+				nextDoStep = Time.time + voiceLength;
 				pluckStep++;
-				jitaBataStartTime = Time.time + moa;
+				jitaBataStartTime = Time.time + voiceLength;
 				break;
 
 			case 2:
