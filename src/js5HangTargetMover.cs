@@ -1141,7 +1141,7 @@ public class js5HangTargetMover : MonoBehaviour {
 				nextNaderiTime = happyStart = Time.time + UnityEngine.Random.Range(0.5f, 2.0f);
 				happyStep = 0;
 				_LiftDangerMode = false;
-				// Reaching this step is the only place shown that clears both danger flags.
+				// Reaching this step is the only place that clears both danger flags.
 				_SetLiftDangerMode = false; //LifeDangerに到達したらモードを戻す
 				break;
 
