@@ -38,7 +38,7 @@ public class js5PlayerSensor : MonoBehaviour {
 	{
 		if (_CheckCollision) {
 			// センサーから一番近いJSを選択する
-			float minAngle = 100.0f;
+			float minDist = 100.0f;
 			_SelectedJS = null;
 			for (int id = 0; id < _SensedJissou.Count; ++id) {
 				if (_SensedJissou[id] == null) {
@@ -47,8 +47,8 @@ public class js5PlayerSensor : MonoBehaviour {
 				float dist = (_SensedJissou[id].transform.position - _PlayerSensor.transform.position).sqrMagnitude;
 				// The nearest sensed creature wins; destroyed entries are skipped but left in the
 				// list.
-				if (minAngle > dist) {
-					minAngle = dist;
+				if (minDist > dist) {
+					minDist = dist;
 					_SelectedJS = _SensedJissou[id];
 				}
 			}
@@ -60,15 +60,15 @@ public class js5PlayerSensor : MonoBehaviour {
 			}
 
 			// JSを選択していないときのみ、レンジ内で一番近いオブジェクトを選択します
-			float minObjAngle = 100.0f;
+			float minObjDist = 100.0f;
 			_SelectedObject = null;
 			for (int id = 0; id < _SensedObjects.Count; ++id) {
 				if (_SensedObjects[id] == null) {
 					continue;
 				}
 				float dist = (_SensedObjects[id].transform.position - _PlayerSensor.transform.position).sqrMagnitude;
-				if (minObjAngle > dist) {
-					minObjAngle = dist;
+				if (minObjDist > dist) {
+					minObjDist = dist;
 					_SelectedObject = _SensedObjects[id];
 				}
 			}
