@@ -26,9 +26,9 @@ public class js5HLC : MonoBehaviour
 	/// <param name="delay"></param>
 	public void SetTarget(UnityEngine.GameObject targetGO = null, float delay = 0f, float followSpeed = 0.1f)
 	{
-		// A target is only taken while LiveStatValue is 0; a null target or any other state clears
+		// A target is only taken while LiveStatValue is awake; a null target or any other state clears
 		// the target instead.
-		if(targetGO != null && (int)_root._Live.LiveStatValue == 0 /*生きてる*/)
+		if(targetGO != null && _root._Live.LiveStatValue == js5LiveMgr.LiveStat.awake /*生きてる*/)
 		{
 			_FollowSpeed = followSpeed;
 			SetTargetTransform(targetGO.transform, delay, followSpeed);
